@@ -1,0 +1,111 @@
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados;
+using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
+using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.MenuInicial;
+
+/// <summary>
+/// Job data screen. Its input pairs the controller type with the job chosen on the installation
+/// screen, and it returns no result. The alarm, map and indicator commands branch on the controller
+/// type.
+/// </summary>
+public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : PresentationModelBase<Tuple<IdentidadeTipoControlador, IdentidadeTrabalho>, Void> {
+
+    private readonly NavigationController navigationController;
+
+    /// <summary>
+    /// Both fields start as freshly constructed identities, so the handlers never compare against
+    /// null before OnRunStarting replaces them.
+    /// </summary>
+    private IdentidadeTipoControlador identidadesTipoControlador;
+    private IdentidadeTrabalho identidadeTrabalho;
+
+    public ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal(NavigationController navigationController) {
+
+        this.navigationController = navigationController;
+
+        identidadesTipoControlador = new IdentidadeTipoControlador();
+        identidadeTrabalho = new IdentidadeTrabalho();
+
+        // Each command is created once. The property setters raise PropertyChanged only when a
+        // different instance is assigned.
+        ComandoVoltar = new SynchronizedCommand(Voltar);BtnAlarmes = new SynchronizedCommand(FuncaoBtnAlarmes);BtnMapas = new SynchronizedCommand(FuncaoBtnMapas);BtnIndicadores = new SynchronizedCommand(FuncaoBtnIndicadores);
+
+    }
+
+    public ICommand ComandoVoltar { get => field; set { if(Equals(field, value)) return ; field = value ; OnPropertyChanged(nameof(ComandoVoltar));  } }
+
+    public ICommand BtnAlarmes { get => field; set { if(Equals(field, value)) return ; field = value ; OnPropertyChanged(nameof(BtnAlarmes));  } }
+
+    public ICommand BtnMapas { get => field; set { if(Equals(field, value)) return ; field = value ; OnPropertyChanged(nameof(BtnMapas));  } }
+
+    public ICommand BtnIndicadores { get => field; set { if(Equals(field, value)) return ; field = value ; OnPropertyChanged(nameof(BtnIndicadores));  } }
+
+
+    /// <summary>
+    /// Item1 is the controller type and Item2 is the job, in the order the installation screen
+    /// builds the tuple. A null tuple throws here.
+    /// </summary>
+    protected override Task OnRunStarting(Tuple<IdentidadeTipoControlador, IdentidadeTrabalho> input) {
+        identidadesTipoControlador = input.Item1;
+        identidadeTrabalho = input.Item2;
+        return Task.CompletedTask;
+    }
+
+    protected override Task OnRunFinishing() {
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Nothing awaits this method, so the command cannot observe when the pop completes.
+    /// </summary>
+    private async void Voltar() {
+        await navigationController.PopAsync(this).WithSync();
+    }
+
+    /// <summary>
+    /// Each check builds a new identity for ColheitaFlorestal codes 1 to 4, the same codes the
+    /// installation screen uses. A match therefore depends on == comparing values rather than
+    /// references. A type outside these codes falls through every branch.
+    /// </summary>
+    private void FuncaoBtnAlarmes() {
+
+        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        }
+    }
+
+    /// <summary>
+    /// Uses the same code checks as the alarm handler, so a new controller code has to be added to
+    /// all three handlers.
+    /// </summary>
+    private void FuncaoBtnMapas() {
+
+        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        }
+    }
+
+    private void FuncaoBtnIndicadores() {
+
+        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+            return;
+        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        }
+    }
+}
