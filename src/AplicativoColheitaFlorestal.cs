@@ -8,7 +8,6 @@ using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispositi
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.DispositivoAplicativos;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
 using Solribex.Presentation.View;
@@ -86,5 +85,62 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             }
         }
 
+    }
+
+    /// <summary>
+    /// Base for harvesting apps with five configuration pages, the first being the page with no
+    /// machine; it starts as the four-page base does.
+    /// </summary>
+    public abstract class AplicativoColheitaFlorestal<TConfig0,
+                            TConfig1,
+                            TConfig2,
+                            TConfig3,
+                        TConfig4> : ModeloApresentacaoAplicativo<TConfig0,
+                            TConfig1,
+                            TConfig2,
+                            TConfig3,
+                        TConfig4> where TConfig0 : ModeloApresentacaoConfiguracaoColheitaFlorestal
+                    where TConfig1 : ModeloApresentacaoConfiguracaoColheitaFlorestal
+                    where TConfig2 : ModeloApresentacaoConfiguracaoColheitaFlorestal
+                    where TConfig3 : ModeloApresentacaoConfiguracaoColheitaFlorestal
+                    where TConfig4 : ModeloApresentacaoConfiguracaoColheitaFlorestal
+    {
+
+        public override IdentidadeAplicativo IdentidadeAplicativo => FabricaIdentidadeAplicativo.ColheitaFlorestal;
+
+        private DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> _dispositivoAplicativo;
+        public DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> DispositivoAplicativo
+        {
+            get => _dispositivoAplicativo;
+            private set
+            {
+                if (DispositivoAplicativo == value) return;
+                _dispositivoAplicativo = value;
+                OnPropertyChanged(nameof(DispositivoAplicativo));
+            }
+        }
+
+        protected AplicativoColheitaFlorestal(Bus bus, MessageDialog messageDialog, NavigationController navigationController, SynchronizationContext synchronizatonContext, Factory<PresenterBase<TConfig0, SessaoDoDispositivo, Void>> fabrica0, Factory<PresenterBase<TConfig1, SessaoDoDispositivo, Void>> fabrica1, Factory<PresenterBase<TConfig2, SessaoDoDispositivo, Void>> fabrica2, Factory<PresenterBase<TConfig3, SessaoDoDispositivo, Void>> fabrica3, Factory<PresenterBase<TConfig4, SessaoDoDispositivo, Void>> fabrica4) : base(bus, messageDialog, synchronizatonContext, navigationController, fabrica0, fabrica1, fabrica2, fabrica3, fabrica4)
+        {
+            DispositivoAplicativo = new DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>();
+        }
+
+        protected async override Task OnRunStarting(Void input)
+        {
+            await base.OnRunStarting(input).WithSync();
+
+            var result = await RepositorioDispositivoAplicativoColheitaFlorestal.ObterOuInicializar(Bus, SessaoDoDispositivo.Identidade.IdentidadeDispositivo, SessaoDoDispositivo.Identidade.IdentidadeDispositivo).WithSync();
+
+            if (!result.TryGetValue(out var dispositivoAplicativo, out var error))
+            {
+                await MessageDialog.ShowAsync("Dispositivo Aplicativo Nao Dadastrado", error.ToString(), EventLevel.Error).WithSync();
+                VoltarComBackButtonPress();
+            }
+            else
+            {
+                DispositivoAplicativo = dispositivoAplicativo;
+                await InicializarConfiguracao(0).WithSync();
+            }
+        }
     }
 }

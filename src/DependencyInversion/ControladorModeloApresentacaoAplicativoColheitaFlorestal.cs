@@ -3,7 +3,7 @@ using Solribex.Framework.Infraestrutura.DependencyInversion;
 using Solribex.Infraestrutura.Dependency;
 using Solribex.Maquina.Controladores.Colheita.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.InicializacaoDados;
+using Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalFeller;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalFeller.Configuracao;
 using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalForwarder;
@@ -103,7 +103,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             yield return CreateTransient<ModeloApresentacaoConfiguracaoOpcaoSkidder>().WithAbstractions();
 
             // Menu Inicial Colheita Floresta
-            yield return CreateTransient<ModeloApresentacaoOpcoesControladorColheitaFlorestal>();
+            yield return CreateTransient<MenuInicial.ModeloApresentacaoOpcoesControladorColheitaFlorestal>();
             // The options view model above is registered by concrete type only, while the start
             // menu screens are also exposed through their abstractions.
             yield return CreateTransient<ModeloApresentacaoTelaInicialColheitaFlorestal>().WithAbstractions();

@@ -1,17 +1,17 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.DispositivoAplicativos;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.InicializacaoDados;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.DispositivoAplicativos;
+using Solribex.Maquina.Controladores.Colheita.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalFeller
@@ -44,8 +44,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             NavigationController navigationController,
             SelecaoTipoSensorPosicao selecaoTipoSensorPosicao,
             ModeloAplicacaoControladorColheitaFlorestalFellerManual modeloAplicacaoControladorColheitaFlorestalFellerManual,
+            Factory<PresenterBase<ModeloApresentacaoNavegacaoFeller, System.Windows.Input.ICommand, Void>> fabricaTelaNavegacaoFeller,
             MonitorDispositivos monitorDispositivos)
-            : base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalFellerManual, monitorDispositivos)
+            : base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalFellerManual, fabricaTelaNavegacaoFeller, monitorDispositivos)
         {
             this.selecaoTipoSensorPosicao = selecaoTipoSensorPosicao;
         }
@@ -109,13 +110,13 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             // Cleared after release so that a new session can select the sensor again.
             sensorPosicaoInicializado = false;
         }
-        private async Task<DispositivoAplicativo<ParametrosAplicativoSolribex>?> TaskObterDispositivoAplicativo()
+        private async Task<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>?> TaskObterDispositivoAplicativo()
         {
             // Buscar e ou cadastrar dispositivo aplicativo.
-            var consultaDispAplicativo = await RepositorioDispositivoAplicativoSolribex.ObterOuInicializar(Bus, ModeloAplicacaoControladorColheitaFlorestalFellerManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalFellerManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
+            var consultaDispAplicativo = await RepositorioDispositivoAplicativoColheitaFlorestal.ObterOuInicializar(Bus, ModeloAplicacaoControladorColheitaFlorestalFellerManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalFellerManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
             // A failed lookup yields null, and callers then fall back to selecting by device
             // identity.
-            if (consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoSolribex> dispositivoAplicativo, out AvisosDispositivoAplicativo aviso))
+            if (consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> dispositivoAplicativo, out AvisosDispositivoAplicativo aviso))
             {
                 return dispositivoAplicativo;
             }

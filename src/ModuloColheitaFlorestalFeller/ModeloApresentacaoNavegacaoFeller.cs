@@ -26,7 +26,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// Presentation model for the manual feller navigation screen. It needs no input and produces
     /// no output, and its start and finish steps do nothing.
     /// </summary>
-    public class ModeloApresentacaoNavegacaoFeller : Solribex.Presentation.View.UseCase.PresentationModelBase<Solribex.Void, Solribex.Void>
+    public class ModeloApresentacaoNavegacaoFeller : Solribex.Presentation.View.UseCase.PresentationModelBase<ICommand, Solribex.Void>
     {
         private readonly Solribex.Framework.Aplicacao.Messaging.Bus bus;
 
@@ -200,7 +200,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             return Task.CompletedTask;
         }
 
-        protected override Task OnRunStarting(Solribex.Void input)
+        protected override Task OnRunStarting(ICommand input)
         {
             return Task.CompletedTask;
         }

@@ -1,26 +1,18 @@
 using System.Threading;
-using Solribex.Framework.Infraestrutura.Modeling;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivoOperandoCalculando;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivoOperandoCalculando.ParametrosOperacaoCalculo;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.DispositivoAplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.DispositivoAplicativos;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
 using Solribex.Maquina.Controladores.Mensagens;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
-using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao.DispositivosControlando;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.OperacaoESensoresDeMonitoramento;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
-using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Secoes.DispositivosDeTrabalhoSolribex;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
-using Solribex.Maquina.Mensagens.ModuloResultado.ResultadosDeTrabalho;
 using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Infraestrutura.Dependency.Retrieve;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.InicializacaoDados;
+using Solribex.Maquina.Controladores.Colheita.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using static Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados.TipoSensorPosicao;
 
@@ -44,8 +36,8 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 	/// </summary>
 	private TipoSensorPosicao tipoSensor = GnssReceptor;
 
-	public ModeloApresentacaoColheitaFlorestalForwarder(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, SelecaoTipoSensorPosicao selecaoTipoSensorPosicao, ModeloAplicacaoControladorColheitaFlorestalForwarderManual modeloAplicacaoControladorColheitaFlorestalForwarderManual, MonitorDispositivos monitorDispositivos)
-		: base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalForwarderManual, monitorDispositivos)
+	public ModeloApresentacaoColheitaFlorestalForwarder(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, SelecaoTipoSensorPosicao selecaoTipoSensorPosicao, ModeloAplicacaoControladorColheitaFlorestalForwarderManual modeloAplicacaoControladorColheitaFlorestalForwarderManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoForwarder, System.Windows.Input.ICommand, Void>> fabricaTelaNavegacaoForwarder, MonitorDispositivos monitorDispositivos)
+		: base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalForwarderManual, fabricaTelaNavegacaoForwarder, monitorDispositivos)
 	{
 		this.selecaoTipoSensorPosicao = selecaoTipoSensorPosicao;
 	}
@@ -79,7 +71,7 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 		// selection call returns.
 		if (!(sessaoDoDispositivo == null) && !sensorPosicaoInicializado)
 		{
-			DispositivoAplicativo<ParametrosAplicativoSolribex> disp = await TaskObterDispositivoAplicativo().WithSync();
+			DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 			// A missing device or the combined antenna type both fall back to selecting by device
 			// identity with the current sensor type.
 			if (disp == null || disp.Parametros.TipoAntena == TiposControladoresCombinados)
@@ -100,7 +92,7 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 	{
 		if (!(sessaoDoDispositivo == null) && sensorPosicaoInicializado)
 		{
-			DispositivoAplicativo<ParametrosAplicativoSolribex> disp = await TaskObterDispositivoAplicativo().WithSync();
+			DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 			if (disp == null)
 			{
 				// Release mirrors initialization with inicializar false, so the same sensor type
@@ -117,11 +109,11 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 		}
 	}
 
-	private async System.Threading.Tasks.Task<DispositivoAplicativo<ParametrosAplicativoSolribex>> TaskObterDispositivoAplicativo()
+	private async System.Threading.Tasks.Task<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>> TaskObterDispositivoAplicativo()
 	{
 		// The device identity from the application model session fills both identity arguments;
 		// the device is created when it is not found.
-		Result<DispositivoAplicativo<ParametrosAplicativoSolribex>, AvisosDispositivoAplicativo> consultaDispAplicativo = await RepositorioDispositivoAplicativoSolribex.ObterOuInicializar(base.Bus, base.ModeloAplicacaoControladorColheitaFlorestalForwarderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, base.ModeloAplicacaoControladorColheitaFlorestalForwarderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
+		Result<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>, AvisosDispositivoAplicativo> consultaDispAplicativo = await RepositorioDispositivoAplicativoColheitaFlorestal.ObterOuInicializar(base.Bus, base.ModeloAplicacaoControladorColheitaFlorestalForwarderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, base.ModeloAplicacaoControladorColheitaFlorestalForwarderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
 		if (consultaDispAplicativo.TryGetValue(out var dispositivoAplicativo, out var _))
 		{
 			return dispositivoAplicativo;

@@ -2,14 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
-using Solribex.Framework.Infraestrutura.Modeling;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ComponentesBasicos.Correcoes.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Secoes.DispositivosDeTrabalhoSolribex;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dados.ApplicationParametrizes.Integration;
 using Solribex.Mathematics.Model.Dimensions.Length;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalForwarder;

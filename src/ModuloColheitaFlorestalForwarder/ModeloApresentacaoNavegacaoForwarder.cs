@@ -6,15 +6,11 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 
 using Solribex;
-using Solribex.Dominio.Mensagens.Referencia;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Infraestrutura.Dependency;
-using Solribex.IO;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.TrabalhosPorAplicacao;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TrabalhosPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.Indicadores;
@@ -24,7 +20,6 @@ using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
-using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloSimulado.ComponentesPios;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao;
@@ -33,7 +28,6 @@ using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Mathematics.Model.TimeDate;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Presentation.View.ViewModel;
 
 using Void = Solribex.Void;
 
@@ -42,7 +36,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// <summary>
     /// Modelo de apresentação da navegação do forwarder
     /// </summary>
-    public class ModeloApresentacaoNavegacaoForwarder : PresentationModelBase<Void,Void >
+    public class ModeloApresentacaoNavegacaoForwarder : PresentationModelBase<ICommand,Void >
     {
 
 
@@ -258,7 +252,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             return Task.CompletedTask;
         }
 
-        protected override Task OnRunStarting(Void input)
+        protected override Task OnRunStarting(ICommand input)
         {
             return Task.CompletedTask;
         }

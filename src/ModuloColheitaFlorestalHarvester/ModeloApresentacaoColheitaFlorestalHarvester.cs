@@ -1,14 +1,15 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.DispositivoAplicativos;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.InicializacaoDados;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.DispositivoAplicativos;
+using Solribex.Maquina.Controladores.Colheita.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
 using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 
@@ -40,9 +41,10 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             NavigationController navigationController,
             SelecaoTipoSensorPosicao selecaoTipoSensorPosicao,
             ModeloAplicacaoControladorColheitaFlorestalHarvesterManual modeloAplicacaoControladorColheitaFlorestalHarvesterManual,
+            Factory<PresenterBase<ModeloApresentacaoNavegacaoHarvester, System.Windows.Input.ICommand, Void>> fabricaTelaNavegacaoHarvester,
             MonitorDispositivos monitorDispositivos)
             : base(bus, messageDialog, synchronizatonContext, navigationController,
-                modeloAplicacaoControladorColheitaFlorestalHarvesterManual, monitorDispositivos)
+                modeloAplicacaoControladorColheitaFlorestalHarvesterManual, fabricaTelaNavegacaoHarvester, monitorDispositivos)
         {
             this.selecaoTipoSensorPosicao = selecaoTipoSensorPosicao;
         }
@@ -79,7 +81,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             if (sessaoDoDispositivo == null || sensorPosicaoInicializado)
                 return;
 
-            DispositivoAplicativo<ParametrosAplicativoSolribex> disp = await TaskObterDispositivoAplicativo().WithSync();
+            DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 
             // If there is no device record, or the antenna is GpsStandalone, the selection is made
             // by device identity with the default type rather than by the record.
@@ -104,7 +106,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             if (sessaoDoDispositivo == null || !sensorPosicaoInicializado)
                 return;
 
-            DispositivoAplicativo<ParametrosAplicativoSolribex> disp = await TaskObterDispositivoAplicativo().WithSync();
+            DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 
             // Unlike the start path, GpsStandalone is not routed to the identity branch here. Any
             // existing record goes through the second call, which maps GpsStandalone to the
@@ -124,19 +126,19 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             sensorPosicaoInicializado = false;
         }
 
-        private async Task<DispositivoAplicativo<ParametrosAplicativoSolribex>> TaskObterDispositivoAplicativo()
+        private async Task<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>> TaskObterDispositivoAplicativo()
         {
             // The identity of the controller model's session is passed as both identifiers. The
             // sessaoDoDispositivo field is not used here.
-            Result<DispositivoAplicativo<ParametrosAplicativoSolribex>, AvisosDispositivoAplicativo> consultaDispAplicativo =
-                await RepositorioDispositivoAplicativoSolribex.ObterOuInicializar(
+            Result<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>, AvisosDispositivoAplicativo> consultaDispAplicativo =
+                await RepositorioDispositivoAplicativoColheitaFlorestal.ObterOuInicializar(
                     Bus,
                     ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo,
                     ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
 
             // Any warning or failure result is turned into null, which sends callers down the
             // identity-based branch.
-            if (consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoSolribex> dispositivoAplicativo, out _))
+            if (consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> dispositivoAplicativo, out _))
             {
                 return dispositivoAplicativo;
             }

@@ -2,11 +2,9 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using Solribex.Dominio.Mensagens;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Framework.Aplicacao.UseCases.NotificationUseCases.Exceptions;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.Controladores;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TrabalhosPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.Alarmes;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.Indicadores;
@@ -18,7 +16,6 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
 using Solribex.Mathematics.Model.GeoMapping;
 using Solribex.Mathematics.Model.TimeDate;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
@@ -30,7 +27,7 @@ using static Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colhe
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalHarvester;
 
 public class ModeloApresentacaoNavegacaoHarvester
-      : PresentationModelBase<Void, Void>
+      : PresentationModelBase<System.Windows.Input.ICommand, Void>
 {
    /// <summary>
    /// One status instance is reused and mutated by both commands before each send, so two commands
@@ -260,7 +257,7 @@ public class ModeloApresentacaoNavegacaoHarvester
       return Task.CompletedTask;
    }
 
-   protected override Task OnRunStarting(Void input)
+   protected override Task OnRunStarting(System.Windows.Input.ICommand input)
    {
       return Task.CompletedTask;
    }

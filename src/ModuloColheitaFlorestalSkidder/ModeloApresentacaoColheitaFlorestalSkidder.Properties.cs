@@ -5,15 +5,16 @@ using Solribex;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.DispositivoAplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.DispositivoAplicativos;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.InicializacaoDados;
+using Solribex.Maquina.Controladores.Colheita.ModeloApresentacao.Aplicativos.InicializacaoDados;
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
 using Solribex.Presentation.View;
+using Solribex.Presentation.View.UseCase;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalSkidder
 {
@@ -34,7 +35,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         /// </summary>
         private bool sensorPosicaoInicializado;
 
-        public ModeloApresentacaoColheitaFlorestalSkidder(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, SelecaoTipoSensorPosicao selecaoTipoSensorPosicao, ModeloAplicacaoControladorColheitaFlorestalSkidderManual modeloAplicacaoControladorColheitaFlorestalSkidderManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalSkidderManual, monitorDispositivos)
+        public ModeloApresentacaoColheitaFlorestalSkidder(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, SelecaoTipoSensorPosicao selecaoTipoSensorPosicao, ModeloAplicacaoControladorColheitaFlorestalSkidderManual modeloAplicacaoControladorColheitaFlorestalSkidderManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoSkidder, System.Windows.Input.ICommand, Void>> fabricaTelaNavegacaoSkidder, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, modeloAplicacaoControladorColheitaFlorestalSkidderManual, fabricaTelaNavegacaoSkidder, monitorDispositivos)
         {
             this.selecaoTipoSensorPosicao = selecaoTipoSensorPosicao;
         }
@@ -104,10 +105,10 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         /// Loads the application device, or creates it if missing. Any warning result yields null,
         /// and callers then fall back to the device identity.
         /// </summary>
-        private async Task<DispositivoAplicativo<ParametrosAplicativoSolribex>?> TaskObterDispositivoAplicativo()
+        private async Task<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>?> TaskObterDispositivoAplicativo()
         {
-            Result<DispositivoAplicativo<ParametrosAplicativoSolribex>, AvisosDispositivoAplicativo> consultaDispAplicativo = await RepositorioDispositivoAplicativoSolribex.ObterOuInicializar(Bus, ModeloAplicacaoControladorColheitaFlorestalSkidderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalSkidderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
-            return consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoSolribex>? dispositivoAplicativo, out AvisosDispositivoAplicativo avisos) ? dispositivoAplicativo : null;
+            Result<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>, AvisosDispositivoAplicativo> consultaDispAplicativo = await RepositorioDispositivoAplicativoColheitaFlorestal.ObterOuInicializar(Bus, ModeloAplicacaoControladorColheitaFlorestalSkidderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalSkidderManual.SessaoDoDispositivo.Identidade.IdentidadeDispositivo).NoSync();
+            return consultaDispAplicativo.TryGetValue(out DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>? dispositivoAplicativo, out AvisosDispositivoAplicativo avisos) ? dispositivoAplicativo : null;
         }
     }
 }

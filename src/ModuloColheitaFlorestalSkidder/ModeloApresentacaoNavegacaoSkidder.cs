@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.Componentes;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Trabalhos.Dados;
@@ -15,7 +14,7 @@ using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlore
 using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloPosicao.SensoresDigitaisDePosicao.Dados;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
+using static Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.TrabalhosPorAplicacao.Dados;
@@ -30,7 +29,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// simulated position sensor, saves the drawn shapes into the controller's current job and
     /// loads that job's planned shape.
     /// </summary>
-    public class ModeloApresentacaoNavegacaoSkidder : PresentationModelBase<Void, Void>
+    public class ModeloApresentacaoNavegacaoSkidder : PresentationModelBase<ICommand, Void>
     {
         private readonly Bus bus;
         private StatusSensorDigitalDePosicao statusSensorDigitalDePosicao;
@@ -228,7 +227,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             return Task.CompletedTask;
         }
 
-        protected override Task OnRunStarting(Void input)
+        protected override Task OnRunStarting(ICommand input)
         {
             return Task.CompletedTask;
         }

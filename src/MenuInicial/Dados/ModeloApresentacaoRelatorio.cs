@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Solribex.Dominio.Mensagens.ModuloOperacao;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo.Consulta;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo.Consulta;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;

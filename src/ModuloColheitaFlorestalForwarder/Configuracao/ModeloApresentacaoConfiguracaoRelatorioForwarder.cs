@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
 using Solribex.Framework.Aplicacao.Messaging;

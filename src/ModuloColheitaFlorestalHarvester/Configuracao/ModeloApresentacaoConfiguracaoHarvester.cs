@@ -1,18 +1,13 @@
 using System.ComponentModel;
 using System.Windows.Input;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Embarcado.Componentes.Mensagens.ComponenteEntradaSaida;
-using Solribex.Maquina.Apresentacao.ModeloApresentacao.Aplicativos.OperacaoFlorestal.Eventos;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
 using Solribex.Maquina.Controladores.Mensagens.ModuloBase.EventosControlador;
-using Solribex.Maquina.Mensagens.Eventos;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.EventosAjusteDetalheAplicacao.AjusteDeslocamento;
-using Solribex.Maquina.Controladores.Mensagens.ModuloBase.ControleLocal;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.DispositivosControlando;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.AvisosDispositivoControlando;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloColheitaFlorestal.TiposControlador;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalHarvester.Configuracao

@@ -1,5 +1,4 @@
 using Solribex.Maquina.Controladores.Mensagens.ModuloBase.EventosControlador;
-using Solribex.Maquina.Mensagens.Eventos;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;

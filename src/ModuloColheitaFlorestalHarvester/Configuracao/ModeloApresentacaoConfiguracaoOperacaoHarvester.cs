@@ -1,7 +1,5 @@
 using System.ComponentModel;
 using System.Windows.Input;
-using Solribex.Maquina.Controladores.Mensagens.ModuloBase.ControleLocal;
-using Solribex.Maquina.Controladores.Mensagens.ModuloBase.InformacaoGps;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;

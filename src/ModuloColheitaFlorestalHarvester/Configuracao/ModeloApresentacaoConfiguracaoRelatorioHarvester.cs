@@ -1,30 +1,19 @@
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using Solribex.Framework.Infraestrutura.Modeling;
 using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.Aplicativos;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSolribex.DispositivoAplicativos;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
 using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal;
-using Solribex.Maquina.Controladores.ModeloAplicacao.ColheitaFlorestal.Utils;
 using Solribex.Maquina.Controladores.Mensagens;
-using Solribex.Maquina.Controladores.Mensagens.DispositivosTrabalhandoPorAplicacao.DispositivosControlando;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes;
 using Solribex.Maquina.Mensagens.ModuloControlador.Alarmes.Dados;
-using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados.ChaveDeColheitaFlorestal;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.Tarefas;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Infraestrutura.Dependency.Retrieve;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivoOperandoCalculando;
-using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivoOperandoCalculando.ParametrosOperacaoCalculo;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
-using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDeTrabalho.Secoes.DispositivosDeTrabalhoSolribex;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalHarvester.Configuracao;
 
@@ -96,7 +85,7 @@ public class ModeloApresentacaoConfiguracaoRelatorioHarvester : PresentationMode
 		{
 			// Page 0 with a page size of int.MaxValue asks for every alarm of the forestry
 			// harvesting application type in one page.
-			ObterTodosAlarmesTipoAplicacao comandoObterTodosAlarmes = new ObterTodosAlarmesTipoAplicacao(ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 0, int.MaxValue);
+			ObterTodosAlarmesTipoAplicacao comandoObterTodosAlarmes = new ObterTodosAlarmesTipoAplicacao(ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 0, int.MaxValue);
 			Result<Solribex.Framework.Modelo.Consulta.PaginaResultado<Alarme>, AvisosAlarme> retornoObterTodosAlarmes = await bus.Send(comandoObterTodosAlarmes).WithSync();
 			// A failed query leaves the list untouched and drops the warnings without reporting
 			// them.

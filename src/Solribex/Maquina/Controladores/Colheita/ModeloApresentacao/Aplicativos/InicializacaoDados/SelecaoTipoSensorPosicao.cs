@@ -9,7 +9,6 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosi
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado;
 using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloBasico;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
 using Solribex.Presentation.View;
 using Solribex.Validation;
 

@@ -13,7 +13,6 @@ using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
 using Solribex.Mathematics.Model.Dimensions.Speed;
 using Solribex.Presentation.View;
-using Solribex.Presentation.View.MessageDialog;
 
 namespace Solribex.Maquina.Controladores.Silvicultura.ModeloApresentacao.Aplicativos.InicializacaoDados;
 
