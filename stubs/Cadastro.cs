@@ -136,7 +136,7 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando
         Sucesso = Nenhum,
         DispositivoControladorAlterado = Nenhum,
         DispositivoControladorNaoEncontrado,
-        FalhaAoGravar
+        ValorPwmForaDaFaixa
     }
 
     /// <summary>The controller of one type on a device: its parameters, configuration and status.</summary>

@@ -225,7 +225,8 @@ namespace Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes
     public enum AvisosComponente
     {
         Nenhum,
-        DispositivoDesconectado
+        DispositivoDesconectado,
+        ComponentesNaoEncontrados
     }
 
     /// <summary>The components of one type that the device's electronics have connected.</summary>

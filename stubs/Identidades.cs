@@ -136,6 +136,7 @@ namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo
         Ok,
         Sucesso = Ok,
         SessaoNaoEncontrada,
+        DispositivoNaoCadastrado,
         PortaNaoRespondeu
     }
 

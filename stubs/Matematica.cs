@@ -47,6 +47,6 @@ namespace Solribex.Mathematics.Model.GeoMapping
     /// <summary>The shapes drawn on the map screen, each a closed line of positions.</summary>
     public class ShapeMap
     {
-        public List<List<Position2D>> Formas { get; } = [];
+        public List<List<Position2D>> Formas { get; set; } = [];
     }
 }

@@ -60,6 +60,9 @@ namespace Solribex.Framework.Aplicacao.Messaging
         public void Handle<TMensagem, TResult>(Func<TMensagem, TResult> tratador) where TMensagem : Mensagem<TResult>
             => tratadores[typeof(TMensagem)] = mensagem => Task.FromResult<object?>(tratador((TMensagem)mensagem));
 
+        public void HandleAsync<TMensagem, TResult>(Func<TMensagem, Task<TResult>> tratador) where TMensagem : Mensagem<TResult>
+            => tratadores[typeof(TMensagem)] = async mensagem => await tratador((TMensagem)mensagem).ConfigureAwait(false);
+
         /// <summary>Hands the event to every current subscriber and waits for them.</summary>
         public async Task Publish<TEvento>(TEvento evento, CancellationToken cancellationToken = default) where TEvento : notnull
         {

@@ -90,6 +90,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             // Registro de dependencias para ciclo de log
             yield return CreateTransient<ModeloApresentacaoRelatorio>();
+            yield return CreateTransient<ModuloColheitaFlorestalHarvester.Dados.ModeloApresentacaoRelatorio>();
 
             // Registro de dependencias para ciclo de alarmes
             yield return CreateTransient<ModeloApresentacaoAlarmes>();

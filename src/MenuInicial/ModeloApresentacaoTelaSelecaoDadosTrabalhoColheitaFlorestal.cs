@@ -5,6 +5,9 @@ using Solribex.Presentation.View.UseCase;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.MenuInicial.Dados;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalHarvester.Configuracao;
+using Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.ModuloColheitaFlorestalSkidder.Configuracao;
 
 namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.ColheitaFlorestal.MenuInicial;
 
@@ -17,6 +20,12 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
 
     private readonly NavigationController navigationController;
 
+    private readonly Factory<PresenterBase<ModeloApresentacaoAlarmes, Void, Void>> fabricaApresentacaoAlarmes;
+    private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoMapaHarvester, Void, Void>> fabricaApresentacaoMapaHarvester;
+    private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoMapaSkidder, Void, Void>> fabricaApresentacaoMapaSkidder;
+    private readonly Factory<PresenterBase<ModuloColheitaFlorestalHarvester.Dados.ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>> fabricaApresentacaoRelatorioHarvester;
+    private readonly Factory<PresenterBase<Dados.ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>> fabricaApresentacaoRelatorio;
+
     /// <summary>
     /// Both fields start as freshly constructed identities, so the handlers never compare against
     /// null before OnRunStarting replaces them.
@@ -24,9 +33,19 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     private IdentidadeTipoControlador identidadesTipoControlador;
     private IdentidadeTrabalho identidadeTrabalho;
 
-    public ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal(NavigationController navigationController) {
+    public ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal(NavigationController navigationController,
+                    Factory<PresenterBase<ModeloApresentacaoAlarmes, Void, Void>> fabricaApresentacaoAlarmes,
+                    Factory<PresenterBase<ModeloApresentacaoConfiguracaoMapaHarvester, Void, Void>> fabricaApresentacaoMapaHarvester,
+                    Factory<PresenterBase<ModeloApresentacaoConfiguracaoMapaSkidder, Void, Void>> fabricaApresentacaoMapaSkidder,
+                    Factory<PresenterBase<ModuloColheitaFlorestalHarvester.Dados.ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>> fabricaApresentacaoRelatorioHarvester,
+                    Factory<PresenterBase<Dados.ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>> fabricaApresentacaoRelatorio) {
 
         this.navigationController = navigationController;
+        this.fabricaApresentacaoAlarmes = fabricaApresentacaoAlarmes;
+        this.fabricaApresentacaoMapaHarvester = fabricaApresentacaoMapaHarvester;
+        this.fabricaApresentacaoMapaSkidder = fabricaApresentacaoMapaSkidder;
+        this.fabricaApresentacaoRelatorioHarvester = fabricaApresentacaoRelatorioHarvester;
+        this.fabricaApresentacaoRelatorio = fabricaApresentacaoRelatorio;
 
         identidadesTipoControlador = new IdentidadeTipoControlador();
         identidadeTrabalho = new IdentidadeTrabalho();
@@ -72,14 +91,16 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// installation screen uses. A match therefore depends on == comparing values rather than
     /// references. A type outside these codes falls through every branch.
     /// </summary>
-    private void FuncaoBtnAlarmes() {
+    private async void FuncaoBtnAlarmes() {
 
         if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+            await navigationController.PushAsync(fabricaApresentacaoAlarmes.Create()).WithSync();
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+            await navigationController.PushAsync(fabricaApresentacaoAlarmes.Create()).WithSync();
         }
     }
 
@@ -87,25 +108,29 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// Uses the same code checks as the alarm handler, so a new controller code has to be added to
     /// all three handlers.
     /// </summary>
-    private void FuncaoBtnMapas() {
+    private async void FuncaoBtnMapas() {
 
         if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+            await navigationController.PushAsync(fabricaApresentacaoMapaHarvester.Create()).WithSync();
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+            await navigationController.PushAsync(fabricaApresentacaoMapaSkidder.Create()).WithSync();
         }
     }
 
-    private void FuncaoBtnIndicadores() {
+    private async void FuncaoBtnIndicadores() {
 
         if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+            await navigationController.PushAsync(fabricaApresentacaoRelatorioHarvester.Create(), identidadeTrabalho).WithSync();
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
         } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+            await navigationController.PushAsync(fabricaApresentacaoRelatorio.Create(), identidadeTrabalho).WithSync();
         }
     }
 }

@@ -394,7 +394,7 @@ public class ModeloApresentacaoAlarmes : PresentationModelBase<Void, Void>
     private async Task FuncaoEventoApontamentoAlarmeResumidoAlterada(ApontamentoAlarmeResumidoAlterada<SensoresColheitaFlorestal> notification, CancellationToken cancellationToken)
     {
         // Live summarised alarms are added at the front of the same list as full alarms.
-        listTodasAlarmes.Insert(0, new(notification.ApontamentoAlarmeResumido.Identidade.IdentidadeAlarme, notification.ApontamentoAlarmeResumido.Identidade.DataHora.ToDateTime(), false));
+        listTodasAlarmes.Insert(0, new(notification.ApontamentoAlarmeResumido.Identidade.IdentidadeAlarme, notification.ApontamentoAlarmeResumido.Identidade.DataHora.ToDateTime(), true));
 
         await synchronizationContext.SwitchTo();
 

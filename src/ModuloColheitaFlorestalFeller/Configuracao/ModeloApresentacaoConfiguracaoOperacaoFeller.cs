@@ -53,6 +53,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoFeller : PresentationModelBas
 
         // KeepLastInvoke governs how repeated back presses are synchronized.
         this.ComandoVoltar = new SynchronizedCommand(Voltar, SynchronizationBehavior.KeepLastInvoke, true);
+        ModeloAplicacaoControladorColheitaFlorestalFellerManual.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
 

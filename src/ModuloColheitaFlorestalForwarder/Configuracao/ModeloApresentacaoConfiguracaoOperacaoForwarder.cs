@@ -22,6 +22,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoForwarder : PresentationModel
         ModeloAplicacaoControladorColheitaFlorestalForwarderManual = modeloAplicacaoControladorColheitaFlorestalForwarderManual;
 
         ComandoVoltar = new SynchronizedCommand(Voltar, SynchronizationBehavior.MainThread);
+        ModeloAplicacaoControladorColheitaFlorestalForwarderManual.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
     public ICommand ComandoVoltar { get; }

@@ -24,6 +24,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             this.ModeloAplicacaoControladorColheitaFlorestalHarvesterManual = modeloAplicacaoControladorColheitaFlorestalHarvesterManual;
 
             this.ComandoVoltar = new SynchronizedCommand(Voltar);
+            ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
         }
 
         /// <summary>

@@ -28,6 +28,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoSkidder : PresentationModelBa
         // Created here as well as in OnRunStarting so the command is bound and usable even before
         // the first run starts.
         ComandoVoltar = new SynchronizedCommand(TaskComandoVoltar);
+        ModeloAplicacaoControladorColheitaFlorestalSkidderManual.PropertyChanged += EventoInformacaoGpsOnPropertyChanged;
     }
 
 
