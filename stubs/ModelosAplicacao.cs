@@ -260,6 +260,8 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos
             => sessao => navigationController.PushAsync(fabrica.Create(), sessao!);
     }
 
+    // outrasPaginas: the platform's further page slots, which the module leaves empty.
+#pragma warning disable CS9113
     public abstract class ModeloApresentacaoAplicativo<T1, T2, T3, T4>(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizationContext, NavigationController navigationController,
         Factory<PresenterBase<T1, SessaoDoDispositivo, Solribex.Void>> fabrica1, Factory<PresenterBase<T2, SessaoDoDispositivo, Solribex.Void>> fabrica2,
         Factory<PresenterBase<T3, SessaoDoDispositivo, Solribex.Void>> fabrica3, Factory<PresenterBase<T4, SessaoDoDispositivo, Solribex.Void>> fabrica4, params object?[] outrasPaginas)
@@ -280,6 +282,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos
         where T2 : ModeloApresentacaoConfiguracao
         where T3 : ModeloApresentacaoConfiguracao
         where T4 : ModeloApresentacaoConfiguracao;
+#pragma warning restore CS9113
 }
 
 namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
