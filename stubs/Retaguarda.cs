@@ -392,8 +392,10 @@ namespace Solribex.Retaguarda
             {
                 if (comando is null)
                 {
-                    eletronica.Componentes.RemoveAll(c => eletronica.SensoresLigados.TryGetValue("Analogico", out object? ligado) && Equals(ligado, c));
-                    return eletronica.SensoresLigados.Remove("Analogico") ? AvisosComponenteSimulado.Ok : AvisosComponenteSimulado.ComponenteNaoEncontrado;
+                    if (!eletronica.SensoresLigados.Remove("Analogico", out object? sensor))
+                        return AvisosComponenteSimulado.ComponenteNaoEncontrado;
+                    eletronica.Componentes.Remove((IdentidadeComponente)sensor);
+                    return AvisosComponenteSimulado.Ok;
                 }
                 if (!comando.DefineEntradas)
                     return AvisosComponenteSimulado.Ok;
