@@ -55,14 +55,15 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
-            // The base start is finished before the session is stored and the sensor is selected.
-            base.OnRunStarting(input).WithSync();
+            // The base start stores the session and opens the navigation screen before it first
+            // waits; its task, which ends when that screen has closed, is the run start's own.
+            Task inicio = base.OnRunStarting(input);
             sessaoDoDispositivo = input;
             // This call is async void and is not awaited, so the Inicializar command can run
             // before the selection completes.
             InitializeSensorPosicao();
             this.ComandoInicializar.Execute(null);
-            return Task.CompletedTask;
+            return inicio;
         }
 
         protected override async Task OnRunFinishing()
@@ -82,7 +83,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             // If there is no device or its antenna is Nenhum, the default type is selected by
             // device identity instead.
-            if (disp == null || (disp.Parametros.TipoAntena == TipoSensorPosicao.Nenhum))
+            if (disp == null || (disp.Parametros.TipoAntena is null or TipoSensorPosicao.Nenhum))
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, true, true).WithSync();
             else
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena!.Value != TipoSensorPosicao.Nenhum ? disp.Parametros.TipoAntena.Value : tipoSensor, true, true).WithSync();
@@ -105,7 +106,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             if (disp == null)
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, false, true).WithSync();
             else
-                await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena!.Value == TipoSensorPosicao.Nenhum ? tipoSensor : disp.Parametros.TipoAntena.Value, false, true).WithSync();
+                await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena is null or TipoSensorPosicao.Nenhum ? tipoSensor : disp.Parametros.TipoAntena.Value, false, true).WithSync();
 
             // Cleared after release so that a new session can select the sensor again.
             sensorPosicaoInicializado = false;

@@ -169,7 +169,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             }
 
             var consultaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(ModeloAplicacaoControladorColheitaFlorestalFellerManual.Controlador.Identidade.IdentidadeDispositivo, trabalhoPorAplicacao.InformacaoPlanejamento);
-            var resultadoTrabalho = await bus.Send(consultaTrabalho).NoSync();
+            var resultadoTrabalho = await bus.Send(consultaTrabalho).WithSync();
 
             // The fetched value may be null even on success, so it is checked before being made
             // visible.

@@ -47,14 +47,15 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 	protected override System.Threading.Tasks.Task OnRunStarting(SessaoDoDispositivo input)
 	{
 		// The base start runs first, so the session and the state it prepares exist before the
-		// sensor and the initialize command use them.
-		base.OnRunStarting(input).WithSync();
+		// sensor and the initialize command use them. Its task, which ends when the navigation
+		// screen has closed, is the run start's own.
+		System.Threading.Tasks.Task inicio = base.OnRunStarting(input);
 		sessaoDoDispositivo = input;
 		// InitializeSensorPosicao is async void, so it runs on its own and the initialize command
 		// below may execute before sensor selection has finished.
 		InitializeSensorPosicao();
 		base.ComandoInicializar.Execute(null);
-		return System.Threading.Tasks.Task.CompletedTask;
+		return inicio;
 	}
 
 	protected override async System.Threading.Tasks.Task OnRunFinishing()
@@ -72,9 +73,9 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 		if (!(sessaoDoDispositivo == null) && !sensorPosicaoInicializado)
 		{
 			DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
-			// A missing device or the combined antenna type both fall back to selecting by device
-			// identity with the current sensor type.
-			if (disp == null || disp.Parametros.TipoAntena == TiposControladoresCombinados)
+			// A missing device, a missing antenna type or the combined one all fall back to
+			// selecting by device identity with the current sensor type.
+			if (disp == null || disp.Parametros.TipoAntena is null or TiposControladoresCombinados)
 			{
 				await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, inicializar: true, true).WithSync();
 			}
@@ -101,9 +102,9 @@ public class ModeloApresentacaoColheitaFlorestalForwarder : ModeloApresentacaoCo
 			}
 			else
 			{
-				// Unlike start, a combined antenna type here takes the device branch and uses the
-				// stored tipoSensor.
-				await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, ((disp.Parametros.TipoAntena == TiposControladoresCombinados) ? tipoSensor : disp.Parametros.TipoAntena).Value, inicializar: false, true).WithSync();
+				// Unlike start, a missing or combined antenna type here takes the device branch and
+				// uses the stored tipoSensor.
+				await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, (disp.Parametros.TipoAntena is null or TiposControladoresCombinados) ? tipoSensor : disp.Parametros.TipoAntena.Value, inicializar: false, true).WithSync();
 			}
 			sensorPosicaoInicializado = false;
 		}

@@ -224,7 +224,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             // Planning info stored by SavingShape is turned back into polygon info here.
             var consuntaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(
                 ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.Identidade.IdentidadeDispositivo, trabalhoPorAplicacao.InformacaoPlanejamento);
-            var resultadoTrabalho = await Bus.Send(consuntaTrabalho).NoSync();
+            var resultadoTrabalho = await Bus.Send(consuntaTrabalho).WithSync();
             // On failure the previous value stays, and the combo box is then rebuilt from it.
             if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out var add))
             {

@@ -53,9 +53,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
-            // The base start is waited on synchronously, so its setup is done before the session
-            // is stored and the sensor is selected.
-            base.OnRunStarting(input).WithSync();
+            // The base start stores the session and opens the navigation screen before it first
+            // waits; its task, which ends when that screen has closed, is the run start's own.
+            Task inicio = base.OnRunStarting(input);
 
             sessaoDoDispositivo = input;
             // This is async void and not awaited, so ComandoInicializar can run before the sensor
@@ -64,7 +64,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             ComandoInicializar.Execute(null);
 
-            return Task.CompletedTask;
+            return inicio;
         }
 
         protected override async Task OnRunFinishing()
@@ -83,9 +83,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 
-            // If there is no device record, or the antenna is GpsStandalone, the selection is made
-            // by device identity with the default type rather than by the record.
-            if (disp == null || disp.Parametros.TipoAntena == TipoSensorPosicao.GpsStandalone)
+            // If there is no device record, or the antenna is missing or GpsStandalone, the
+            // selection is made by device identity with the default type rather than by the record.
+            if (disp == null || disp.Parametros.TipoAntena is null or TipoSensorPosicao.GpsStandalone)
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(
                     sessaoDoDispositivo.Identidade.IdentidadeDispositivo,
                     TipoSensorPosicao,
@@ -109,8 +109,8 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> disp = await TaskObterDispositivoAplicativo().WithSync();
 
             // Unlike the start path, GpsStandalone is not routed to the identity branch here. Any
-            // existing record goes through the second call, which maps GpsStandalone to the
-            // default type.
+            // existing record goes through the second call, which maps a missing antenna and
+            // GpsStandalone to the default type.
             if (disp == null)
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(
                     sessaoDoDispositivo.Identidade.IdentidadeDispositivo,
@@ -119,7 +119,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             else
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(
                     disp,
-                    disp.Parametros.TipoAntena.Value == TipoSensorPosicao.GpsStandalone ? tipoSensor : disp.Parametros.TipoAntena.Value,
+                    disp.Parametros.TipoAntena is null or TipoSensorPosicao.GpsStandalone ? tipoSensor : disp.Parametros.TipoAntena.Value,
                     false
                 ).WithSync();
 

@@ -170,7 +170,7 @@ public class ModeloApresentacaoNavegacaoHarvester
 
       var consultaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Controlador.Identidade.IdentidadeDispositivo, 
                                                                                   trabalhoPorAplicacao.InformacaoPlanejamento);
-      var resultadoTrabalho = await Bus.Send(consultaTrabalho).NoSync();
+      var resultadoTrabalho = await Bus.Send(consultaTrabalho).WithSync();
       // A failed lookup leaves InformacaoShapePonto null, which lets the next call try again.
       if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out AvisosTrabalho @add))
       {

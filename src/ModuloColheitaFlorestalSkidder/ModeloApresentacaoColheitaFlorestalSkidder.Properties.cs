@@ -44,16 +44,17 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
         /// <summary>
         /// The session is stored before InitializeSensorPosicao runs, because that method returns
-        /// early while sessaoDoDispositivo is null.
+        /// early while sessaoDoDispositivo is null. The base start's task, which ends when the
+        /// navigation screen has closed, is the run start's own.
         /// </summary>
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
-            base.OnRunStarting(input).WithSync();
+            Task inicio = base.OnRunStarting(input);
             sessaoDoDispositivo = input;
             InitializeSensorPosicao();
 
             ComandoInicializar.Execute(null);
-            return Task.CompletedTask;
+            return inicio;
         }
 
         protected override async Task OnRunFinishing()
@@ -72,9 +73,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             var disp = await TaskObterDispositivoAplicativo().WithSync();
 
-            // With no stored device or antenna type Nenhum, the sensor is selected by device
-            // identity with the default type. Otherwise the stored antenna type is used.
-            if (disp is null || disp.Parametros.TipoAntena == TipoSensorPosicao.Nenhum)
+            // With no stored device, or an antenna type missing or Nenhum, the sensor is selected by
+            // device identity with the default type. Otherwise the stored antenna type is used.
+            if (disp is null || disp.Parametros.TipoAntena is null or TipoSensorPosicao.Nenhum)
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, true, true).WithSync();
             else
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena.Value == TipoSensorPosicao.Nenhum ? tipoSensor : disp.Parametros.TipoAntena.Value, true, true).WithSync();
@@ -96,7 +97,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             if (disp is null)
                 await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(sessaoDoDispositivo.Identidade.IdentidadeDispositivo, TipoSensorPosicao, false, true).WithSync();
             else
-                await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena.Value == TipoSensorPosicao.Nenhum ? tipoSensor : disp.Parametros.TipoAntena.Value, false, true).WithSync();
+                await selecaoTipoSensorPosicao.SelecionarTipoSensorPosicao(disp, disp.Parametros.TipoAntena is null or TipoSensorPosicao.Nenhum ? tipoSensor : disp.Parametros.TipoAntena.Value, false, true).WithSync();
             sensorPosicaoInicializado = false;
         }
 

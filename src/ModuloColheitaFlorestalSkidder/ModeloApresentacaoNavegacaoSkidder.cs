@@ -60,9 +60,10 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             statusSensorDigitalDePosicao = new StatusSensorDigitalDePosicao();
 
             this.MonitorDispositivos = monitorDispositivos;
-            // Subscribes to the collection the monitor holds at construction time. If the monitor
-            // swaps in a new collection, this handler stays on the old one.
-            this.MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_ColecaoMudada;
+            // Subscribes to the collection the monitor holds at construction time, so a device
+            // starting work loads the planned shape. If the monitor swaps in a new collection, this
+            // handler stays on the old one.
+            this.MonitorDispositivos.MonitorDispositivosTrabalhandoPorAplicacao.DispositivosTrabalhandoPorAplicacao.CollectionChanged += OnDispositivosTrabalhandoPorAplicacao_CollectionChanged;
         }
 
 
@@ -199,7 +200,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             }
 
             var consultaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(ModeloAplicacaoControladorColheitaFlorestalSkidderManual.Controlador.Identidade.IdentidadeDispositivo, trabalhoPorAplicacao.InformacaoPlanejamento);
-            var resultadoTrabalho = await bus.Send(consultaTrabalho).NoSync();
+            var resultadoTrabalho = await bus.Send(consultaTrabalho).WithSync();
             if (resultadoTrabalho.TryGetValue(out var informacaoShapePonto, out _))
             {
                 InformacaoShapePonto = informacaoShapePonto;

@@ -9,9 +9,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 		private void GerarPorcentagem()
 		{
 			float tempoTotal = (Indicadores.TempoParado ?? 0) + (Indicadores.TempoTrabalhado ?? 0) + (Indicadores.TempoTranslado ?? 0);
-			ParadoPorcentagem = ((Indicadores.TempoParado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
-			TrabalhadoPorcentagem = ((Indicadores.TempoTrabalhado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
-			EmTransladoPorcentagem = ((Indicadores.TempoTranslado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+			ParadoPorcentagem = ((Indicadores.TempoParado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+			TrabalhadoPorcentagem = ((Indicadores.TempoTrabalhado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+			EmTransladoPorcentagem = ((Indicadores.TempoTranslado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
 		}
 	}
 }

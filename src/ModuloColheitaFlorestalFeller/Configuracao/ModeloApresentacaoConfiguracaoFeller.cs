@@ -112,9 +112,8 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             this.navigationController = navigationController;
             this.ModeloAplicacaoControladorColheitaFlorestalFellerManual = modeloAplicacaoControladorColheitaFlorestalFellerManual;
 
-            // The GPS-to-sensor offsets are refreshed only when the application model raises a
-            // change for Controlador, so they stay at their default until that first change
-            // arrives.
+            // The GPS-to-sensor offsets are refreshed when the application model raises a change
+            // for Controlador, and from the controller already loaded when the screen opens.
             this.modeloAplicacaoControladorColheitaFlorestalFellerManual.PropertyChanged += OnModeloApresentacaoControladorPropertyChanged;
 
             // KeepLastInvoke governs how repeated taps are synchronized. Since FuncaoSalvar is
@@ -131,6 +130,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
         protected override Task OnRunStarting(Void input)
         {
+            OnModeloApresentacaoControladorPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorColheitaFlorestalFellerManual.Controlador)));
             return Task.CompletedTask;
         }
 
@@ -170,10 +170,13 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                     (IdentidadeTipoControladorColheitaFlorestal)(int)ModeloAplicacaoControladorColheitaFlorestalFellerManual.IdentidadeTipoControlador
                         .Valor).NoSync();
 
-            // If the record can't be loaded, the warning is dropped and nothing is written.
+            // If the record can't be loaded, the warning is shown and nothing is written.
             if (!controladorEstadoColheitaFlorestalApresentacaoResult.TryGetValue(out var controladorEstadoColheitaFlorestalApresentacao,
                     out var aviso))
+            {
+                await messageDialog.ShowAsync(aviso.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
                 return;
+            }
 
             // Only the four direction levels are overwritten; every other field of the loaded
             // record is written back as it was read.
@@ -194,7 +197,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 controladorEstadoColheitaFlorestalApresentacao).NoSync();
 
             // Any result other than Sucesso is treated as fatal: the warning text is shown, the
-            // screen finishes, then the process exits with code 0.
+            // screen finishes, then the process exits with code 1.
             if (dispositivoControlandoAvisoResult != AvisosDispositivoControlando.Sucesso)
             {
                 await messageDialog.ShowAsync(dispositivoControlandoAvisoResult.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao",
@@ -204,7 +207,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 
                 // This runs only after the dialog has been awaited, so the operator sees the error
                 // before the application closes.
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
         }
 

@@ -27,7 +27,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             ModeloAplicacaoControladorColheitaFlorestalFellerManual = modeloAplicacaoControladorColheitaFlorestalFellerManual;
             // Created once here and exposed without a setter, so bound views keep the same list
             // instance; alarms are only ever appended to it.
-            ListaAlarmes = new List<Alarme>();
+            ListaAlarmes = new System.Collections.ObjectModel.ObservableCollection<Alarme>();
         }
         
         public ModeloAplicacaoControladorColheitaFlorestalFellerManual ModeloAplicacaoControladorColheitaFlorestalFellerManual

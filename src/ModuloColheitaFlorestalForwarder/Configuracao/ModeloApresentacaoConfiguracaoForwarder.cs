@@ -115,6 +115,8 @@ public class ModeloApresentacaoConfiguracaoForwarder : PresentationModelBase<Voi
 
     protected override Task OnRunStarting(Void input)
     {
+        // A controller loaded before the screen opened is shown at once.
+        OnModeloApresentacaoControladorPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador)));
         return Task.CompletedTask;
     }
 
@@ -164,7 +166,7 @@ public class ModeloApresentacaoConfiguracaoForwarder : PresentationModelBase<Voi
                     (IdentidadeTipoControladorColheitaFlorestal)(int)ModeloAplicacaoControladorColheitaFlorestalForwarderManual.IdentidadeTipoControlador.Valor)
                 .NoSync();
 
-            // When reading fails, the warnings are dropped and nothing is saved or shown.
+            // When reading fails, nothing is saved and the warnings are shown.
             if (controladorEditavel.TryGetValue(out var controladorColhedoraEditavel, out var avisos))
             {
                 // Only the four PWM values are copied; every other parameter keeps what the
@@ -187,11 +189,13 @@ public class ModeloApresentacaoConfiguracaoForwarder : PresentationModelBase<Voi
                     await messageDialog.ShowAsync(alterarDispositivo.ToString(),
                         "Erro Trocando Deslocamento Fechando Aplicacao", EventLevel.Error).WithSync();
                     // Finish runs before Environment.Exit so the screen's closing logic is awaited
-                    // first; the process still exits with code 0.
+                    // first; the process then exits with code 1.
                     await Finish(Void.Value).WithSync();
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
             }
+            else
+                await messageDialog.ShowAsync(avisos.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
         }
     }
 

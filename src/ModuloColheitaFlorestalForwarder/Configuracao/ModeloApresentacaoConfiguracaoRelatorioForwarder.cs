@@ -38,7 +38,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             ModeloAplicacaoControladorColheitaFlorestalForwarderManual = modeloAplicacaoControladorColheitaFlorestalForwarderManual;
             // The list is created once and never replaced, so a view can bind to it for the
             // object's lifetime.
-            ListaAlarmes = new List<Alarme>();
+            ListaAlarmes = new System.Collections.ObjectModel.ObservableCollection<Alarme>();
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalForwarderManual ModeloAplicacaoControladorColheitaFlorestalForwarderManual

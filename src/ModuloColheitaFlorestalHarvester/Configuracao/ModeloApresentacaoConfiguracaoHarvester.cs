@@ -36,9 +36,8 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             this.messageDialog = messageDialog;
             this.navigationController = navigationController;
             ModeloAplicacaoControladorColheitaFlorestalHarvesterManual = modeloAplicacaoControladorColheitaFlorestalHarvesterManual;
-            // Subscribing here means the offsets are filled only when Controlador changes after
-            // construction; a controller already set at this point is not copied until it changes
-            // again.
+            // Subscribing here keeps the offsets up to date when Controlador changes; a controller
+            // already set is copied when the screen opens.
             this.ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.PropertyChanged += this.OnModeloApresentacaoControladorPropertyChanged;
 
             // Both commands are built once here; the setters below only raise a change notice when
@@ -115,7 +114,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
         protected override Task OnRunStarting(Void input)
         {
-
+            OnModeloApresentacaoControladorPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Controlador)));
             return Task.CompletedTask;
         }
 
@@ -149,8 +148,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 // and other stored parameters are kept as loaded.
                 var tipoAplicacao = await RepositorioDispositivoControlandoColheitaFlorestal.Obter(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorColheitaFlorestal)ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.IdentidadeTipoControlador.Valor).NoSync();
 
-                // When the record is not found the save is skipped silently and the error value is
-                // not used.
+                // When the record is not found the save is skipped and the error is shown.
                 if(tipoAplicacao.TryGetValue(out var tipoAplicacaoEncontrado, out var erroTipoAplicacao))
                 {
                     tipoAplicacaoEncontrado.Parametros.ValorPwmDireita = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmDireita;
@@ -161,16 +159,18 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                     var avisoAlterado = await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, tipoAplicacaoEncontrado).NoSync();
 
                     // Any warning other than Nenhum is treated as fatal: the operator sees it, the
-                    // screen finishes, and the process exits with code 0.
+                    // screen finishes, and the process exits with code 1.
                     if (avisoAlterado != AvisosDispositivoControlando.Nenhum)
                     {
                         await messageDialog.ShowAsync(avisoAlterado.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao", EventLevel.Error, MessageDialogResult.Ok).WithSync();
                         await this.Finish(Void.Value).WithSync();
                         // Runs after the dialog is dismissed and the screen has finished, so the
                         // operator always sees the warning before shutdown.
-                        Environment.Exit(0);
+                        Environment.Exit(1);
                     }
                 }
+                else
+                    await messageDialog.ShowAsync(erroTipoAplicacao.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
             }
             
             #endregion

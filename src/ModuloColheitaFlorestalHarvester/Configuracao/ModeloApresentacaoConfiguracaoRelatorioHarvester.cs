@@ -29,7 +29,7 @@ public class ModeloApresentacaoConfiguracaoRelatorioHarvester : PresentationMode
 	{
 		this.bus = bus;
 		ModeloAplicacaoControladorColheitaFlorestalHarvesterManual = modeloAplicacaoControladorColheitaFlorestalHarvesterManual;
-		ListaAlarmes = new List<Alarme>();
+		ListaAlarmes = new System.Collections.ObjectModel.ObservableCollection<Alarme>();
 	}
 
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]

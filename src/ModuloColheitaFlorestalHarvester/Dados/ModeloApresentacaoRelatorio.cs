@@ -172,9 +172,9 @@ public class ModeloApresentacaoRelatorio : PresentationModelBase<IdentidadeTraba
       float tempoTotal = (Indicadores.TempoParado ?? 0) + (Indicadores.TempoTrabalhado ?? 0) + (Indicadores.TempoTranslado ?? 0);
       // Invariant culture keeps the decimal point a dot whatever the device locale. "F2" fixes the
       // text at two decimals.
-      ParadoPorcentagem = ((Indicadores.TempoParado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
-      TrabalhadoPorcentagem = ((Indicadores.TempoTrabalhado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
-      EmTransladoPorcentagem = ((Indicadores.TempoTranslado ?? 100) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+      ParadoPorcentagem = ((Indicadores.TempoParado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+      TrabalhadoPorcentagem = ((Indicadores.TempoTrabalhado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
+      EmTransladoPorcentagem = ((Indicadores.TempoTranslado ?? 0) * 100 / tempoTotal).ToString("F2", System.Globalization.CultureInfo.InvariantCulture) + "%";
    }
 
    /// <summary>

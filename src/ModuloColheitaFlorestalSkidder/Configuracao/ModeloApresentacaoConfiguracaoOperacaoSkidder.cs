@@ -73,7 +73,9 @@ public class ModeloApresentacaoConfiguracaoOperacaoSkidder : PresentationModelBa
     protected override Task OnRunStarting(Void input)
     {
         // A fresh command is built on every run because OnRunFinishing disposes the previous one;
-        // reusing it after a second start would hand the view a disposed command.
+        // reusing it after a second start would hand the view a disposed command. The one built
+        // by the constructor is disposed here as it is replaced.
+        ((SynchronizedCommand)ComandoVoltar).Dispose();
         ComandoVoltar = new SynchronizedCommand(TaskComandoVoltar);
         return Task.CompletedTask;
     }

@@ -25,7 +25,7 @@ public class ModeloApresentacaoConfiguracaoRelatorioSkidder : PresentationModelB
         ModeloAplicacaoControladorColheitaFlorestalSkidderManual =
             modeloAplicacaoControladorColheitaFlorestalSkidderManual;
 
-        ListaAlarmes = new List<Alarme>();
+        ListaAlarmes = new System.Collections.ObjectModel.ObservableCollection<Alarme>();
     }
 
 

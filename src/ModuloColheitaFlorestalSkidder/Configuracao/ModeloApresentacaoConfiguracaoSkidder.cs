@@ -146,6 +146,8 @@ public class ModeloApresentacaoConfiguracaoSkidder : PresentationModelBase<Void,
 
     protected override Task OnRunStarting(Void input)
     {
+        // A controller loaded before the screen opened is shown at once.
+        OnModeloApresentacaoControladorPropertyChanged(this, new PropertyChangedEventArgs(nameof(ModeloAplicacaoControladorColheitaFlorestalSkidderManual.Controlador)));
         return Task.CompletedTask;
     }
 
@@ -197,8 +199,7 @@ public class ModeloApresentacaoConfiguracaoSkidder : PresentationModelBase<Void,
                             cancellationToken: default
                         )
                         .NoSync();
-        // When the device cannot be read, the save stops silently, and the read's warnings are not
-        // shown.
+        // When the device cannot be read, the save stops and the read's warnings are shown.
         if (resultado.TryGetValue(
                 out DispositivoControlando<ParametroTipoAplicacaoColheitaFlorestal> dispositivoControlando
                 , out var avisos
@@ -236,10 +237,14 @@ public class ModeloApresentacaoConfiguracaoSkidder : PresentationModelBase<Void,
                 EventLevel.Warning
             ).WithSync();
 
-            // The screen is finished before the process exits with code 0, after the operator has
+            // The screen is finished before the process exits with code 1, after the operator has
             // acknowledged the warning.
             await Finish(Void.Value).WithSync();
-            Environment.Exit(0);
+            Environment.Exit(1);
+        }
+        else
+        {
+            await messageDialog.ShowAsync(avisos.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
         }
     }
 
