@@ -92,7 +92,7 @@ public class ModeloApresentacaoOpcoesControladorColheitaFlorestal : AplicativoCo
         await NavigationController.PopAsync(this).WithSync();
     }
 
-    private async void TaskBtnConfiguracao()
+    private async Task TaskBtnConfiguracao()
     {
         // The configuration screen presenter is created once on first use and reused on later
         // presses, so it keeps its state across visits instead of being rebuilt each time.

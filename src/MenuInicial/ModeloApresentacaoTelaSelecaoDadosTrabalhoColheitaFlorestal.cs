@@ -80,9 +80,9 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     }
 
     /// <summary>
-    /// Nothing awaits this method, so the command cannot observe when the pop completes.
+    /// The command awaits the pop, so it sees when the pop completes and any failure of it.
     /// </summary>
-    private async void Voltar() {
+    private async Task Voltar() {
         await navigationController.PopAsync(this).WithSync();
     }
 

@@ -375,13 +375,13 @@ public class ModeloApresentacaoAlarmes : PresentationModelBase<Void, Void>
 
     private async Task FuncaoEventoApontamentoAlarmeAlterada(ApontamentoAlarmeAlterada<SensoresColheitaFlorestal> notification, CancellationToken cancellationToken)
     {
-        // Live alarms go in at the front, where the newest-first order puts them. The list is
-        // changed before the thread switch. The bound collections are touched only after it.
-        listTodasAlarmes.Insert(0, new(notification.ApontamentoAlarme.Identidade.IdentidadeAlarme, notification.ApontamentoAlarme.Identidade.DataHora.ToDateTime(), false));
-
-        // TiposDeAlarme and PaginacaoAlarmes raise change notifications for the view, so they are
-        // updated on the captured synchronization context.
+        // The list, TiposDeAlarme and PaginacaoAlarmes are shared with the paging and sorting of
+        // the view, and the collections raise change notifications for it, so they are all updated
+        // on the captured synchronization context.
         await synchronizationContext.SwitchTo();
+
+        // Live alarms go in at the front, where the newest-first order puts them.
+        listTodasAlarmes.Insert(0, new(notification.ApontamentoAlarme.Identidade.IdentidadeAlarme, notification.ApontamentoAlarme.Identidade.DataHora.ToDateTime(), false));
 
         if (!TiposDeAlarme.Contains(listTodasAlarmes[0].Name))
         {
@@ -393,10 +393,10 @@ public class ModeloApresentacaoAlarmes : PresentationModelBase<Void, Void>
 
     private async Task FuncaoEventoApontamentoAlarmeResumidoAlterada(ApontamentoAlarmeResumidoAlterada<SensoresColheitaFlorestal> notification, CancellationToken cancellationToken)
     {
+        await synchronizationContext.SwitchTo();
+
         // Live summarised alarms are added at the front of the same list as full alarms.
         listTodasAlarmes.Insert(0, new(notification.ApontamentoAlarmeResumido.Identidade.IdentidadeAlarme, notification.ApontamentoAlarmeResumido.Identidade.DataHora.ToDateTime(), true));
-
-        await synchronizationContext.SwitchTo();
 
         if (!TiposDeAlarme.Contains(listTodasAlarmes[0].Name))
         {

@@ -62,15 +62,16 @@ public class ComunicacaoSensorAnalogico : IDisposable
                                                                                             new Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados.RedeDispositivo(),
                                                                                             PortaSelecionada,
                                                                                             BaundrateSelecionado,
-                                                                                            true)
+                                                                                            false)
                                                                                         ).WithSync();
         // A failed connection is reported but does not stop the method.
         if (resultConexao != AvisosSessaoDoDispositivo.Sucesso)
             await messageDialog.ShowAsync(resultConexao.ToString(), "PortaFechada", EventLevel.Error).WithSync();
 
-        // The handler is registered even when the connection fails, and each call adds another
-        // registration; all are released only by Dispose.
-        disposableContainer.Add(Bus.RegisterEventHandler<StatusEntradaAnalogicaAlterado>(TaskStatusEntradaAnalogicaAlterado));
+        // The handler is registered even when the connection fails, once however often this is
+        // called; it is released only by Dispose.
+        if (!disposableContainer.Any())
+            disposableContainer.Add(Bus.RegisterEventHandler<StatusEntradaAnalogicaAlterado>(TaskStatusEntradaAnalogicaAlterado));
 
     }
     public Task AtualizarPortaSerial()
@@ -87,7 +88,9 @@ public class ComunicacaoSensorAnalogico : IDisposable
         ObterTodosComponentesConectados cst = new(IdentidadeDispositivo,
                                                         FabricaIdentidadeTipoComponente.EntradaAnalogica);
         var ret = await Bus.Send(cst).WithSync();
-        if (ret.TryGetValue(out Componente[] componentes, out var aviso))
+        if (!ret.TryGetValue(out Componente[] componentes, out var aviso))
+            await messageDialog.ShowAsync(aviso.ToString(), "Erro ao Buscar Entradas Analogicas", EventLevel.Error).WithSync();
+        else
         {
             SensoresAnalogicos.Clear();
             SensoresAnalogicos.AddRange(componentes.Select(x => x.Identidade));
@@ -119,13 +122,13 @@ public class ComunicacaoSensorAnalogico : IDisposable
                                                                     IdentidadeDispositivo,
                                                                     VelocidadeLinear,
                                                                     VelocidadeAngular)).WithSync();
-        // The third message binds the sensor to the analog inputs with Y passed before X. Only
-        // this last result is checked, so failures of the position and speed messages are not
-        // reported.
-        aviso = await Bus.Send(new AlterarSensorPosicaoPrecisoAnalogico(
+        // The third message binds the sensor to the analog inputs with Y passed before X. The
+        // first failure of the position, speed and input messages is reported.
+        AvisosComponenteSimulado avisoEntradas = await Bus.Send(new AlterarSensorPosicaoPrecisoAnalogico(
                                                                                 IdentidadeDispositivo,
                                                                                 EntradaAnalogicaEixoY.Identidade,
                                                                                 EntradaAnalogicaEixoX.Identidade)).WithSync();
+        aviso = new[] { avisos, aviso, avisoEntradas }.FirstOrDefault(a => a != AvisosComponenteSimulado.Sucesso, AvisosComponenteSimulado.Sucesso);
         if (aviso != AvisosComponenteSimulado.Sucesso)
         {
             await messageDialog.ShowAsync(aviso.ToString(),

@@ -305,9 +305,11 @@ public class SelecaoTipoSensorPosicao
 
     private async Task InicializarSetupPortaSerialColheita(DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> dispositivoAplicativo)
     {
-        // The result of the command is not checked here, unlike the identity-based overload, so a
-        // failed start shows no dialog.
+        // As in the identity-based overload, a failed start is shown with the warning.
         AvisosComponenteSimulado avisosSensorPosicao = await bus.Send(new AlterarSensorPosicaoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, true, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true, dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
+
+        if (avisosSensorPosicao != AvisosComponenteSimulado.Ok)
+            await messageDialog.ShowAsync("Erro ao iniciar Simulador de Sensor de Posicao Serial", avisosSensorPosicao.ToString()).WithSync();
     }
 
     private async Task InicializarSetupPortaSerialColheitaPreciso(IdentidadeDispositivo identidadeDispositivo)
@@ -343,12 +345,15 @@ public class SelecaoTipoSensorPosicao
 
     /// <summary>
     /// The precise serial command is sent with the device's own parameters and the same per-field
-    /// defaults. Its result is not inspected.
+    /// defaults. A failed start shows the same dialog as the identity-based overload.
     /// </summary>
     private async Task InicializarSetupPortaSerialColheitaPreciso(DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> dispositivoAplicativo)
     {
         AvisosComponenteSimulado avisosSensorPosicao = await bus
             .Send(new AlterarSensorPosicaoPrecisoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, true, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true, dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
+
+        if (avisosSensorPosicao != AvisosComponenteSimulado.Ok)
+            await messageDialog.ShowAsync("Error iniciar simulador sensor").WithSync();
     }
 
     #endregion
@@ -432,11 +437,11 @@ public class SelecaoTipoSensorPosicao
 
     private async Task FinalizarSetupPortaSerialColheita(DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal> dispositivoAplicativo)
     {
-        // Like the identity-based overload, this needs Baudrate and TipoAntena to have values.
-        // Value on an empty nullable throws InvalidOperationException.
+        // Like the identity-based overload, a missing Baudrate or TipoAntena takes the same
+        // default as at the start.
         AvisosComponenteSimulado aviso =
-                    await bus.Send(new AlterarSensorPosicaoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate!.Value, true,
-                                                                  dispositivoAplicativo.Parametros.TipoAntena!.Value)).WithSync();
+                    await bus.Send(new AlterarSensorPosicaoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true,
+                                                                  dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
     }
 
     private async Task FinalizarSetupPortaSerialColheita(IdentidadeDispositivo identidadeDispositivo)
@@ -447,11 +452,11 @@ public class SelecaoTipoSensorPosicao
 
         if (dispositivoAplicativo != null)
         {
-            // The switch-off command reuses the stored baud rate and antenna type through Value,
-            // so both must be set on the record when it exists. Only the port has a fallback.
+            // The switch-off command reuses the stored port, baud rate and antenna type, each
+            // with the same default as at the start.
             AvisosComponenteSimulado aviso =
-            await bus.Send(new AlterarSensorPosicaoSerial(identidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate!.Value, true,
-                                                                  dispositivoAplicativo.Parametros.TipoAntena!.Value)).WithSync();
+            await bus.Send(new AlterarSensorPosicaoSerial(identidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true,
+                                                                  dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
         }
         else
         {

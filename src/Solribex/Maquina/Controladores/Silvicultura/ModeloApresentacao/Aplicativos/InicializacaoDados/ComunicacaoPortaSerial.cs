@@ -77,7 +77,7 @@ public class ComunicacaoPortaSerial : IDisposable
                         redeDispositivo: new RedeDispositivo(tipo: RedeDispositivo.Tipo.Eletronica),
                         porta: this.PortaSelecionada,
                         baundRate: this.BaundrateSelecionado,
-                        emular: true
+                        emular: false
                     )
                 ).WithSync();
 
