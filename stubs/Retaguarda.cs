@@ -64,6 +64,9 @@ namespace Solribex.Retaguarda
     {
         public string? PortaConectada { get; set; }
 
+        /// <summary>Whether the network was connected as an emulated one.</summary>
+        public bool RedeEmulada { get; set; }
+
         public List<EntradaAnalogica> EntradasAnalogicas { get; } = [];
 
         public List<IdentidadeComponente> Componentes { get; } = [];
@@ -298,6 +301,7 @@ namespace Solribex.Retaguarda
                 lock (trava)
                 {
                     eletronica.PortaConectada = m.Porta;
+                    eletronica.RedeEmulada = m.Emular;
                     entradas = [.. eletronica.EntradasAnalogicas];
                 }
                 // Once connected, each analog input reports its status.

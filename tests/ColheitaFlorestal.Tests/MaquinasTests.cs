@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
@@ -63,7 +64,7 @@ public class MaquinasTests
     }, ajustar: PortasFixas("dev/ttyHSL0"));
 
     [Fact]
-    public Task Pagina_com_o_proprio_valor_de_nenhum_fica_no_tipo_padrao_sem_ligar_nada() => Cenario.Rodar(cenario =>
+    public Task Pagina_com_o_proprio_valor_de_nenhum_ou_sem_antena_fica_no_tipo_padrao_sem_ligar_nada() => Cenario.Rodar(async cenario =>
     {
         (TipoSensorPosicao Nenhum, Func<TipoSensorPosicao> Abrir, TipoSensorPosicao Padrao)[] paginas =
         [
@@ -73,14 +74,20 @@ public class MaquinasTests
             (TipoSensorPosicao.Nenhum, () => AbrirPagina<ModeloApresentacaoColheitaFlorestalSkidder>(cenario).TipoSensorPosicao, GpsRtk),
         ];
         foreach (var (nenhum, abrir, padrao) in paginas)
-        {
-            GravarAntena(cenario, nenhum);
-            Assert.Equal(padrao, abrir());
-            Assert.Empty(Eletronica(cenario).SensoresLigados);
-            Assert.Null(Eletronica(cenario).PortaConectada);
-        }
-        return Task.CompletedTask;
-    });
+            foreach (TipoSensorPosicao? gravado in (TipoSensorPosicao?[])[nenhum, null])
+            {
+                GravarAntena(cenario, gravado);
+                Assert.Equal(padrao, abrir());
+                Assert.Empty(Eletronica(cenario).SensoresLigados);
+                Assert.Null(Eletronica(cenario).PortaConectada);
+
+                // Closing releases by the record, which then opens the record's serial link.
+                await cenario.Navegacao.PopAsync(cenario.Navegacao.Topo!);
+                await Cenario.Esperar(() => Eletronica(cenario).PortaConectada is not null);
+                Assert.Empty(Eletronica(cenario).SensoresLigados);
+                Eletronica(cenario).PortaConectada = null;
+            }
+    }, ajustar: PortasFixas());
 
     [Fact]
     public Task Marcar_ponto_envia_o_status_atual_do_controlador_como_leitura_manual() => Cenario.Rodar(async cenario =>
@@ -141,6 +148,13 @@ public class MaquinasTests
 
         Assert.Same(carregado, Assert.Single(navegacao.ImportedPonto));
         Assert.Single(carregado.Poligonos);
+
+        // Opened again, the navigation screen loads the planning once the device starts working.
+        await cenario.Navegacao.PopAsync(navegacao);
+        await Cenario.Esperar(() => cenario.Navegacao.Topo is ModeloApresentacaoTelaInicialColheitaFlorestal);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalSkidder>(cenario);
+        await Cenario.Esperar(() => cenario.Navegacao.Topo is ModeloApresentacaoNavegacaoSkidder { ImportedPonto.Count: 1 });
+        Assert.Equal(2, Assert.Single(cenario.Topo<ModeloApresentacaoNavegacaoSkidder>().ImportedPonto).Poligonos.Count);
     });
 
     [Fact]
@@ -187,6 +201,18 @@ public class MaquinasTests
         await Cenario.Pressionar(configuracao.ComandoVoltar);
 
         Assert.Same(instalacao, cenario.Navegacao.Topo);
+
+        // Opened after the controller was loaded, a configuration screen shows its offsets at once.
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalForwarder>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalFeller>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalSkidder>(cenario);
+        var harvester = AbrirTela<ModeloApresentacaoConfiguracaoHarvester>(cenario);
+        var forwarder = AbrirTela<ModeloApresentacaoConfiguracaoForwarder>(cenario);
+        var feller = AbrirTela<ModeloApresentacaoConfiguracaoFeller>(cenario);
+        var skidder = AbrirTela<ModeloApresentacaoConfiguracaoSkidder>(cenario);
+        Assert.Equal([(0.8, 1.6), (1.1, 2.4), (0.5, 1.2), (0.9, 2.0)], [(harvester.MetreGpsAteOSensorX.Value, harvester.MetreGpsAteOSensorY.Value),
+            (forwarder.MetreGpsAteOSensorX.Value, forwarder.MetreGpsAteOSensorY.Value), (feller.MetreGpsAteOSensorX.Value, feller.MetreGpsAteOSensorY.Value),
+            (skidder.MetreGpsAteOSensorX.Value, skidder.MetreGpsAteOSensorY.Value)]);
     });
 
     [Fact]
@@ -206,6 +232,19 @@ public class MaquinasTests
         Assert.NotNull(modelo.Identidade);
         Assert.Equal(40, Controlador(cenario, 1).Parametros.ValorPwmDireita);
         Assert.Empty(cenario.Dialogos);
+
+        // With the controller loaded but its record gone, saving shows the read's warning.
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalHarvester>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalForwarder>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalFeller>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalSkidder>(cenario);
+        System.Windows.Input.ICommand[] salvar = [configuracao.ComandoSalvar, AbrirTela<ModeloApresentacaoConfiguracaoForwarder>(cenario).ComandoSalvar,
+            AbrirTela<ModeloApresentacaoConfiguracaoFeller>(cenario).ComandoSalvar, AbrirTela<ModeloApresentacaoConfiguracaoSkidder>(cenario).ComandoSalvar];
+        cenario.Retaguarda.Controladores.Clear();
+        foreach (var comando in salvar)
+            await Cenario.Pressionar(comando);
+
+        Assert.Equal(Enumerable.Repeat("DispositivoControladorNaoEncontrado | Erro Lendo Controlador", 4), cenario.Dialogos);
     });
 
     [Fact]
@@ -239,11 +278,17 @@ public class MaquinasTests
     [Fact]
     public Task Operacao_mostra_a_velocidade_do_status_e_abaixo_de_um_mostra_zero() => Cenario.Rodar(async cenario =>
     {
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalForwarder>(cenario);
+        var forwarder = AbrirTela<ModeloApresentacaoConfiguracaoOperacaoForwarder>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalFeller>(cenario);
+        var feller = AbrirTela<ModeloApresentacaoConfiguracaoOperacaoFeller>(cenario);
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalSkidder>(cenario);
+        var skidder = AbrirTela<ModeloApresentacaoConfiguracaoOperacaoSkidder>(cenario);
         AbrirPagina<ModeloApresentacaoColheitaFlorestalHarvester>(cenario);
         var operacao = AbrirTela<ModeloApresentacaoConfiguracaoOperacaoHarvester>(cenario);
 
         await PublicarVelocidade(cenario, 1);
-        Assert.Equal(1, operacao.VelocidadeInformacaoGps);
+        Assert.Equal([1f, 1f, 1f, 1f], [operacao.VelocidadeInformacaoGps, forwarder.VelocidadeInformacaoGps, feller.VelocidadeInformacaoGps, skidder.VelocidadeInformacaoGps]);
         await PublicarVelocidade(cenario, 0.6f);
         Assert.Equal(0, operacao.VelocidadeInformacaoGps);
 
@@ -268,6 +313,10 @@ public class MaquinasTests
     public Task Relatorio_carrega_uma_vez_os_alarmes_da_aplicacao_e_sem_identidade_nada() => Cenario.Rodar(async cenario =>
     {
         var relatorio = AbrirTela<ModeloApresentacaoConfiguracaoRelatorioForwarder>(cenario);
+        var feller = AbrirTela<ModeloApresentacaoConfiguracaoRelatorioFeller>(cenario);
+        int avisos = 0;
+        ((INotifyCollectionChanged)relatorio.ListaAlarmes).CollectionChanged += (_, _) => avisos++;
+        ((INotifyCollectionChanged)feller.ListaAlarmes).CollectionChanged += (_, _) => avisos++;
         string[] nomes = [.. cenario.Retaguarda.Alarmes.Select(a => a.Nome)];
         cenario.Retaguarda.Alarmes.Add(new Alarme(new IdentidadeAlarme(new IdentidadeTipoAplicacao(8), 1), "De outra aplicacao"));
 
@@ -281,6 +330,9 @@ public class MaquinasTests
         relatorio.CarregarRelatorio();
 
         Assert.Equal(nomes, relatorio.ListaAlarmes.Select(a => a.Nome));
+        AbrirPagina<ModeloApresentacaoColheitaFlorestalFeller>(cenario);
+        feller.CarregarRelatorio();
+        await Cenario.Esperar(() => avisos == nomes.Length + nomes.Length + 1);
     });
 
     [Fact]
@@ -356,7 +408,7 @@ public class MaquinasTests
     private static DispositivoControlando<ParametroTipoAplicacaoColheitaFlorestal> Controlador(Cenario cenario, int tipo)
         => cenario.Retaguarda.Controladores.Values.Single(c => c.Identidade.IdentidadeTipoControlador.Valor == tipo);
 
-    private static void GravarAntena(Cenario cenario, TipoSensorPosicao tipo)
+    private static void GravarAntena(Cenario cenario, TipoSensorPosicao? tipo)
         => cenario.Retaguarda.DispositivosAplicativo[Dispositivo(cenario)].Parametros.TipoAntena = tipo;
 
     private static Position2D Ponto(double latitude, double longitude) => new(new ArcDegree(latitude), new ArcDegree(longitude));

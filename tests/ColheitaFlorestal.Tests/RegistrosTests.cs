@@ -181,12 +181,14 @@ public class RegistrosTests
     [Fact]
     public Task Relatorio_soma_so_as_sessoes_do_dispositivo_e_total_fica_vazio_enquanto_nenhuma_informa() => Cenario.Rodar(cenario =>
     {
-        var relatorio = cenario.Abrir<ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>(T100).Indicadores;
+        var modelo = cenario.Abrir<ModeloApresentacaoRelatorio, IdentidadeTrabalho, Void>(T100);
+        var relatorio = modelo.Indicadores;
 
         Assert.Equal(15f, relatorio.ArvoresCortadas);
         Assert.Equal(7f, relatorio.DistanciaViagemCheio);
         Assert.Null(relatorio.DistanciaViagemVazio);
         Assert.Equal(30f, relatorio.ArvoresCortadasPorHora);
+        Assert.Equal(("0.00%", "100.00%", "0.00%"), (modelo.ParadoPorcentagem, modelo.TrabalhadoPorcentagem, modelo.EmTransladoPorcentagem));
         return Task.CompletedTask;
     }, semear: r =>
     {
@@ -235,16 +237,18 @@ public class RegistrosTests
     [Fact]
     public Task Relatorio_da_harvester_soma_so_as_primeiras_cem_sessoes() => Cenario.Rodar(cenario =>
     {
-        var relatorio = cenario.Abrir<RelatorioHarvester, IdentidadeTrabalho, Void>(T100).Indicadores;
+        var relatorio = cenario.Abrir<RelatorioHarvester, IdentidadeTrabalho, Void>(T100);
 
-        Assert.Equal(100f, relatorio.ArvoresCortadas);
-        Assert.Equal(10f, relatorio.ArvoresCortadasPorHora);
+        Assert.Equal(100f, relatorio.Indicadores.ArvoresCortadas);
+        Assert.Equal(10f, relatorio.Indicadores.ArvoresCortadasPorHora);
+        Assert.Equal(("25.00%", "75.00%", "0.00%"), (relatorio.ParadoPorcentagem, relatorio.TrabalhadoPorcentagem, relatorio.EmTransladoPorcentagem));
         return Task.CompletedTask;
     }, semear: r =>
     {
         r.SessoesDeTrabalho.Clear();
         r.SessoesDeTrabalho.AddRange(Enumerable.Range(1, 105).Reverse()
-            .Select(dia => dia <= 100 ? Sessao("CF-001", dia, ("ArvoresCortadas", 1), ("ArvoresCortadasPorHora", 10)) : Sessao("CF-001", dia, ("ArvoresCortadas", 50), ("ArvoresCortadasPorHora", 500))));
+            .Select(dia => dia <= 100 ? Sessao("CF-001", dia, ("ArvoresCortadas", 1), ("ArvoresCortadasPorHora", 10), ("TempoParado", 1), ("TempoTrabalhado", 3))
+                : Sessao("CF-001", dia, ("ArvoresCortadas", 50), ("ArvoresCortadasPorHora", 500))));
     });
 
     [Fact]

@@ -106,6 +106,8 @@ public class SensoresTests
             await selecao.SelecionarTipoSensorPosicao(Dispositivo, tipo);
         await cenario.Retaguarda.AlterarEntradaAnalogica(Dispositivo, 12, 2.0f);
         Assert.Equal(3, Ligados(cenario).Count);
+        var parametros = cenario.Retaguarda.DispositivosAplicativo[Dispositivo].Parametros;
+        (parametros.Baudrate, parametros.TipoAntena) = (null, null);
 
         foreach (var tipo in tipos)
             await selecao.SelecionarTipoSensorPosicao(Dispositivo, tipo, inicializar: false, posicaoPreciso: false);
@@ -154,7 +156,7 @@ public class SensoresTests
         await selecao.SelecionarTipoSensorPosicao(registro, SensorPosicaoPrecisoSerialSWALLOW_IDMACH_C4, posicaoPreciso: false);
         Assert.Contains("Serial", Ligados(cenario).Keys);
 
-        await selecao.SelecionarTipoSensorPosicao(registro, SensorPosicaoPrecisoSerialSWALLOW_IDMACH_C4, inicializar: false);
+        await selecao.SelecionarTipoSensorPosicao(Registro("dev/ttyHSL0", null, null), SensorPosicaoPrecisoSerialSWALLOW_IDMACH_C4, inicializar: false);
 
         Assert.Empty(Ligados(cenario));
     });
@@ -170,7 +172,7 @@ public class SensoresTests
 
         await porta.LigarPortaSerialPorCompleto(Dispositivo);
         Assert.Equal(["COM3", "dev/ttyHSL0"], porta.Portas);
-        Assert.Equal("dev/ttyHSL0", cenario.Retaguarda.EletronicaDe(Dispositivo).PortaConectada);
+        Assert.Equal(("dev/ttyHSL0", false), (cenario.Retaguarda.EletronicaDe(Dispositivo).PortaConectada, cenario.Retaguarda.EletronicaDe(Dispositivo).RedeEmulada));
         Assert.Equal(0, iniciada);
 
         await LerPosicao(cenario);
@@ -227,7 +229,7 @@ public class SensoresTests
         analogico.SensorAnalogicoInitialized += (_, _) => iniciado++;
 
         await analogico.LigarSensorPosicaoAnalogicoPorCompleto(Dispositivo);
-        Assert.Equal("dev/ttyHSL1", cenario.Retaguarda.EletronicaDe(Dispositivo).PortaConectada);
+        Assert.Equal(("dev/ttyHSL1", false), (cenario.Retaguarda.EletronicaDe(Dispositivo).PortaConectada, cenario.Retaguarda.EletronicaDe(Dispositivo).RedeEmulada));
 
         await cenario.Retaguarda.AlterarEntradaAnalogica(Dispositivo, 13, 0.5f);
         Assert.Equal([11, 12, 13], analogico.SensoresAnalogicos.Select(s => s.Valor));
