@@ -14,9 +14,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoColheitaFlorestalFellerManual : ModeloApresentacaoConfiguracaoColheitaFlorestal
     {
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalFellerManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalFellerManual fetilFellerManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilFellerManual, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalFellerManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalFellerManual fellerManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fellerManual, monitorDispositivos)
         {
-            ModeloAplicacaoControladorColheitaFlorestalFellerManual = fetilFellerManual;
+            ModeloAplicacaoControladorColheitaFlorestalFellerManual = fellerManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalFellerManual ModeloAplicacaoControladorColheitaFlorestalFellerManual { get; }

@@ -14,9 +14,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoColheitaFlorestalForwarderManual : ModeloApresentacaoConfiguracaoColheitaFlorestal
     {
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalForwarderManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalForwarderManual fetilForwarderManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilForwarderManual, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalForwarderManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalForwarderManual forwarderManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, forwarderManual, monitorDispositivos)
         {
-            ModeloAplicacaoControladorColheitaFlorestalForwarderManual = fetilForwarderManual;
+            ModeloAplicacaoControladorColheitaFlorestalForwarderManual = forwarderManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalForwarderManual ModeloAplicacaoControladorColheitaFlorestalForwarderManual { get; }

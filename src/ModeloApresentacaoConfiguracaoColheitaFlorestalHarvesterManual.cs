@@ -14,9 +14,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoColheitaFlorestalHarvesterManual : ModeloApresentacaoConfiguracaoColheitaFlorestal
     {
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalHarvesterManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual fetilNenhum, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilNenhum, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalHarvesterManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual harvesterManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, harvesterManual, monitorDispositivos)
         {
-            ModeloAplicacaoControladorColheitaFlorestalHarvesterManual = fetilNenhum;
+            ModeloAplicacaoControladorColheitaFlorestalHarvesterManual = harvesterManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalHarvesterManual ModeloAplicacaoControladorColheitaFlorestalHarvesterManual { get; }

@@ -15,9 +15,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoColheitaFlorestalNenhum : ModeloApresentacaoConfiguracaoColheitaFlorestal
     {
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalNenhum(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalNenhum fetilNenhum, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilNenhum, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalNenhum(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalNenhum nenhum, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, nenhum, monitorDispositivos)
         {
-            ModeloAplicacaoControladorColheitaFlorestalNenhum = fetilNenhum;
+            ModeloAplicacaoControladorColheitaFlorestalNenhum = nenhum;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalNenhum ModeloAplicacaoControladorColheitaFlorestalNenhum { get; }

@@ -15,9 +15,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoColheitaFlorestalSkidderManual : ModeloApresentacaoConfiguracaoColheitaFlorestal
     {
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalSkidderManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalSkidderManual fetilNenhum, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilNenhum, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalSkidderManual(Bus bus, MessageDialog messageDialog, SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalSkidderManual skidderManual, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, skidderManual, monitorDispositivos)
         {
-            ModeloAplicacaoControladorColheitaFlorestalSkidderManual = fetilNenhum;
+            ModeloAplicacaoControladorColheitaFlorestalSkidderManual = skidderManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalSkidderManual ModeloAplicacaoControladorColheitaFlorestalSkidderManual { get; }

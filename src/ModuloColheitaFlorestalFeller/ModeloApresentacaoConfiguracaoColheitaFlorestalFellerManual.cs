@@ -18,11 +18,11 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     {
         private readonly Factory<PresenterBase<ModeloApresentacaoNavegacaoFeller, ICommand, Void>> fabricaTelaNavegacaoFeller;
 
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalFellerManual(Bus bus, MessageDialog messageDialog, System.Threading.SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalFellerManual fetilFellerManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoFeller, ICommand, Void>> fabricaTelaNavegacaoFeller, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilFellerManual, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalFellerManual(Bus bus, MessageDialog messageDialog, System.Threading.SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalFellerManual fellerManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoFeller, ICommand, Void>> fabricaTelaNavegacaoFeller, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fellerManual, monitorDispositivos)
         {
             this.fabricaTelaNavegacaoFeller = fabricaTelaNavegacaoFeller;
 
-            ModeloAplicacaoControladorColheitaFlorestalFellerManual = fetilFellerManual;
+            ModeloAplicacaoControladorColheitaFlorestalFellerManual = fellerManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalFellerManual ModeloAplicacaoControladorColheitaFlorestalFellerManual { get; }
@@ -39,7 +39,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
             base.OnRunStarting(input);
-            return NavegarParaNavegacaoHarvester();
+            return NavegarParaNavegacaoFeller();
         }
         
         
@@ -47,7 +47,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         /// The steps are sequential: FuncaoVoltar runs only after the pushed navigation view's task
         /// finishes. Swapping them would leave this screen before the navigation view opens.
         /// </summary>
-        private async Task NavegarParaNavegacaoHarvester()
+        private async Task NavegarParaNavegacaoFeller()
         {
             await NavigationController.PushAsync(fabricaTelaNavegacaoFeller.Create(), ComandoInicializar).WithSync();
             await FuncaoVoltar().WithSync();

@@ -18,11 +18,11 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     {
         private readonly Factory<PresenterBase<ModeloApresentacaoNavegacaoForwarder, ICommand, Void>> fabricaTelaNavegacaoForwarder;
         
-        public ModeloApresentacaoConfiguracaoColheitaFlorestalForwarderManual(Bus bus, MessageDialog messageDialog, System.Threading.SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalForwarderManual fetilForwarderManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoForwarder, ICommand, Void>> fabricaTelaNavegacaoForwarder, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, fetilForwarderManual, monitorDispositivos)
+        public ModeloApresentacaoConfiguracaoColheitaFlorestalForwarderManual(Bus bus, MessageDialog messageDialog, System.Threading.SynchronizationContext synchronizatonContext, NavigationController navigationController, ModeloAplicacaoControladorColheitaFlorestalForwarderManual forwarderManual, Factory<PresenterBase<ModeloApresentacaoNavegacaoForwarder, ICommand, Void>> fabricaTelaNavegacaoForwarder, MonitorDispositivos monitorDispositivos) : base(bus, messageDialog, synchronizatonContext, navigationController, forwarderManual, monitorDispositivos)
         {
             this.fabricaTelaNavegacaoForwarder = fabricaTelaNavegacaoForwarder;
 
-            ModeloAplicacaoControladorColheitaFlorestalForwarderManual = fetilForwarderManual;
+            ModeloAplicacaoControladorColheitaFlorestalForwarderManual = forwarderManual;
         }
 
         public ModeloAplicacaoControladorColheitaFlorestalForwarderManual ModeloAplicacaoControladorColheitaFlorestalForwarderManual { get; }
@@ -39,13 +39,13 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
             base.OnRunStarting(input);
-            return NavegarParaNavegacaoHarvester();
+            return NavegarParaNavegacaoForwarder();
         }
         /// <summary>
         /// The steps are sequential: FuncaoVoltar runs only after the pushed navigation view's task
         /// finishes. Swapping them would leave this screen before the navigation view opens.
         /// </summary>
-        private async Task NavegarParaNavegacaoHarvester()
+        private async Task NavegarParaNavegacaoForwarder()
         {
             await NavigationController.PushAsync(fabricaTelaNavegacaoForwarder.Create(),
                 ComandoInicializar).WithSync();

@@ -39,13 +39,13 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
         protected override Task OnRunStarting(SessaoDoDispositivo input)
         {
             base.OnRunStarting(input);
-            return NavegarParaNavegacaoHarvester();
+            return NavegarParaNavegacaoSkidder();
         }
         /// <summary>
         /// The steps are sequential: FuncaoVoltar runs only after the pushed navigation view's task
         /// finishes. Swapping them would leave this screen before the navigation view opens.
         /// </summary>
-        private async Task NavegarParaNavegacaoHarvester()
+        private async Task NavegarParaNavegacaoSkidder()
         {
             await NavigationController.PushAsync(fabricaTelaNavegacaoSkidder.Create(),
                 ComandoInicializar).WithSync();
