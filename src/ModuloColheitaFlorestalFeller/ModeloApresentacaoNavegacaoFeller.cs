@@ -173,7 +173,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             // The fetched value may be null even on success, so it is checked before being made
             // visible.
-            if (resultadoTrabalho.TryGetValue(out var informacaoShapePonto, out var add))
+            if (resultadoTrabalho.TryGetValue(out var informacaoShapePonto, out _))
             {
                 InformacaoShapePonto = informacaoShapePonto;
 
@@ -221,7 +221,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 // the second argument. They share a single status object whose fields are
                 // overwritten on each call.
                 var comando = new Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.ModuloPosicao.AlterarSensorDigitalDePosicaoManual(ModeloAplicacaoControladorColheitaFlorestalFellerManual.Controlador.Identidade.IdentidadeDispositivo, true, Maquina.Embarcado.Componentes.Mensagens.ModuloSimulado.FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.LinhaPosicao1, statusSensorDigitalDePosicao);
-                var aaa = await bus.Send(comando).NoSync();
+                await bus.Send(comando).NoSync();
             }
         }
 

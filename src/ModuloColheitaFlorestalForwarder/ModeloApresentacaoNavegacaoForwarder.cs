@@ -167,7 +167,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             var resultado = await Bus.Send(consulta).WithSync();
             // If serialization fails, the job is left untouched.
-            if (resultado.TryGetValue(out InformacaoSerializada informacaoSerializada, out var @in))
+            if (resultado.TryGetValue(out InformacaoSerializada informacaoSerializada, out _))
             {
                 // ObterOuInicializar creates the job if it does not exist yet, so saving also
                 // works before any job record is present.
@@ -222,11 +222,11 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             if (!consultaTrabalhoPorAplicacao.TryGetValue(out TrabalhoPorAplicacao<MetasSensorColheitaFlorestal, MetasAlarmeColheitaFlorestal, MetasIndicadorColheitaFlorestal> trabalhoPorAplicacao, out AvisosTrabalhoPorAplicacao avisosTrabalhoPorAplicacao)) { return; }
 
             // Planning info stored by SavingShape is turned back into polygon info here.
-            var consuntaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(
+            var consultaTrabalho = new ObterInformacaoTrabalho<InformacaoShapePoligono>(
                 ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.Identidade.IdentidadeDispositivo, trabalhoPorAplicacao.InformacaoPlanejamento);
-            var resultadoTrabalho = await Bus.Send(consuntaTrabalho).WithSync();
+            var resultadoTrabalho = await Bus.Send(consultaTrabalho).WithSync();
             // On failure the previous value stays, and the combo box is then rebuilt from it.
-            if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out var add))
+            if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out _))
             {
                 InformacaoShapePonto = informacaoShapePonto;
                 // A successful result can still carry null, so the flag is set only on a real
@@ -275,9 +275,9 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 var comando = new AlterarSensorDigitalDePosicaoManual(ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.Identidade.IdentidadeDispositivo,
                     true, 
                     FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.PosicaoSimulado,
-                    statusSensorDigitalDePosicao); ;
+                    statusSensorDigitalDePosicao);
                 // The reply is not examined.
-                var aaa = await Bus.Send(comando).NoSync();
+                await Bus.Send(comando).NoSync();
             }
         }
         /// <summary>

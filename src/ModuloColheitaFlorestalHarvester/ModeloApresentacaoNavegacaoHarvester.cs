@@ -116,7 +116,7 @@ public class ModeloApresentacaoNavegacaoHarvester
       var resultado = await Bus.Send(consulta).WithSync();
 
       // When serialization fails, nothing is written and the warnings are dropped.
-      if (resultado.TryGetValue(out InformacaoSerializada informacaoSerializada, out AvisosTrabalho @in))
+      if (resultado.TryGetValue(out InformacaoSerializada informacaoSerializada, out AvisosTrabalho _))
       {
          // ObterOuInicializar is used here, unlike the load path, so saving can create the
          // per-application job if the session points at one that does not exist yet.
@@ -172,7 +172,7 @@ public class ModeloApresentacaoNavegacaoHarvester
                                                                                   trabalhoPorAplicacao.InformacaoPlanejamento);
       var resultadoTrabalho = await Bus.Send(consultaTrabalho).WithSync();
       // A failed lookup leaves InformacaoShapePonto null, which lets the next call try again.
-      if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out AvisosTrabalho @add))
+      if (resultadoTrabalho.TryGetValue(out InformacaoShapePoligono informacaoShapePonto, out AvisosTrabalho _))
       {
          InformacaoShapePonto = informacaoShapePonto;
 
@@ -206,7 +206,7 @@ public class ModeloApresentacaoNavegacaoHarvester
          // The same simulated position sensor identity is used here and in SimularEletronica, so a
          // mark and a simulation toggle both overwrite one sensor's manual reading.
          AlterarSensorDigitalDePosicaoManual comando = new(ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Controlador.Identidade.IdentidadeDispositivo, true, FabricaIdentidadeComponente.SensorDigitalDePosicaoSimulado.PrimeiroSimuladoPorPecaEletronica, statusSensorDigitalDePosicao);
-         var aaa = await Bus.Send(comando).NoSync();
+         await Bus.Send(comando).NoSync();
       }
    }
 
