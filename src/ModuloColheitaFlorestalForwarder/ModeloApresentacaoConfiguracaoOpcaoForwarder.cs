@@ -94,8 +94,8 @@ public class ModeloApresentacaoConfiguracaoOpcaoForwarder : PresentationModelBas
 		}
 		// Width is the sum of the section widths, for example sections of 3.0 m and 2.5 m give 5.5
 		// m; with no sections it is 0 m.
-		double num = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum((x) => x.Largura.Value);
-		LarguraDoTrabalho = new Metre(num);
+		double largura = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Secoes.Sum((x) => x.Largura.Value);
+		LarguraDoTrabalho = new Metre(largura);
 		// The offsets are copied directly from the work session displacement, X and Y separately.
 		MetreGpsAteOSensorX = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.X;
 		MetreGpsAteOSensorY = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador.ConfiguracaoControlador.SessaoDeTrabalho.Deslocamento.Y;

@@ -13,8 +13,8 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
     /// </summary>
     public class ModeloApresentacaoConfiguracaoOpcaoHarvester : PresentationModelBase<Void, Void>
     {
-        private Metre distanciaAteReceptor;
-        private Metre distanciaEntreOHarversteEOCabecote;
+        private Metre metreGpsAteOSensorY;
+        private Metre metreGpsAteOSensorX;
         private Metre larguraDoTrabalho;
 
         public ModeloApresentacaoConfiguracaoOpcaoHarvester(
@@ -46,34 +46,28 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             }
         }
 
-        /// <summary>
-        /// Holds SessaoDeTrabalho.Deslocamento.X despite the backing field's name.
-        /// </summary>
         public Metre MetreGpsAteOSensorX
         {
-            get => distanciaEntreOHarversteEOCabecote;
+            get => metreGpsAteOSensorX;
             set
             {
-                if (distanciaEntreOHarversteEOCabecote == value)
+                if (metreGpsAteOSensorX == value)
                     return;
 
-                distanciaEntreOHarversteEOCabecote = value;
+                metreGpsAteOSensorX = value;
                 OnPropertyChanged(nameof(MetreGpsAteOSensorX));
             }
         }
 
-        /// <summary>
-        /// Holds SessaoDeTrabalho.Deslocamento.Y despite the backing field's name.
-        /// </summary>
         public Metre MetreGpsAteOSensorY
         {
-            get => distanciaAteReceptor;
+            get => metreGpsAteOSensorY;
             set
             {
-                if (distanciaAteReceptor == value)
+                if (metreGpsAteOSensorY == value)
                     return;
 
-                distanciaAteReceptor = value;
+                metreGpsAteOSensorY = value;
                 OnPropertyChanged(nameof(MetreGpsAteOSensorY));
             }
         }
