@@ -162,16 +162,16 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                 return;
 
             // The device identity is passed as both of the first two identifiers, and the
-            // controller type is cast through int into the record's own type enum.
-            var controladorEstadoColheitaFlorestalApresentacaoResult =
+            // controller type is cast from its number into the record's own type enum.
+            var resultado =
                 await RepositorioDispositivoControlandoColheitaFlorestal.Obter(bus,
                     ModeloAplicacaoControladorColheitaFlorestalFellerManual.Identidade.IdentidadeDispositivo,
                     ModeloAplicacaoControladorColheitaFlorestalFellerManual.Identidade.IdentidadeDispositivo,
-                    (IdentidadeTipoControladorColheitaFlorestal)(int)ModeloAplicacaoControladorColheitaFlorestalFellerManual.IdentidadeTipoControlador
+                    (IdentidadeTipoControladorColheitaFlorestal)ModeloAplicacaoControladorColheitaFlorestalFellerManual.IdentidadeTipoControlador
                         .Valor).NoSync();
 
             // If the record can't be loaded, the warning is shown and nothing is written.
-            if (!controladorEstadoColheitaFlorestalApresentacaoResult.TryGetValue(out var controladorEstadoColheitaFlorestalApresentacao,
+            if (!resultado.TryGetValue(out var dispositivoControlando,
                     out var aviso))
             {
                 await messageDialog.ShowAsync(aviso.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
@@ -180,27 +180,27 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 
             // Only the four direction levels are overwritten; every other field of the loaded
             // record is written back as it was read.
-            controladorEstadoColheitaFlorestalApresentacao.Parametros.ValorPwmDireita =
+            dispositivoControlando.Parametros.ValorPwmDireita =
                 this.ModeloAplicacaoControladorColheitaFlorestalFellerManual.ParametrosEditavel.ValorPwmDireita;
 
-            controladorEstadoColheitaFlorestalApresentacao.Parametros.ValorPwmEsquerda =
+            dispositivoControlando.Parametros.ValorPwmEsquerda =
                 this.ModeloAplicacaoControladorColheitaFlorestalFellerManual.ParametrosEditavel.ValorPwmEsquerda;
 
-            controladorEstadoColheitaFlorestalApresentacao.Parametros.ValorPwmCima =
+            dispositivoControlando.Parametros.ValorPwmCima =
                 this.ModeloAplicacaoControladorColheitaFlorestalFellerManual.ParametrosEditavel.ValorPwmCima;
 
-            controladorEstadoColheitaFlorestalApresentacao.Parametros.ValorPwmBaixo =
+            dispositivoControlando.Parametros.ValorPwmBaixo =
                 this.ModeloAplicacaoControladorColheitaFlorestalFellerManual.ParametrosEditavel.ValorPwmBaixo;
 
-            var dispositivoControlandoAvisoResult = await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(bus,
+            var avisoAlterado = await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(bus,
                 this.ModeloAplicacaoControladorColheitaFlorestalFellerManual.Identidade.IdentidadeDispositivo,
-                controladorEstadoColheitaFlorestalApresentacao).NoSync();
+                dispositivoControlando).NoSync();
 
             // Any result other than Sucesso is treated as fatal: the warning text is shown, the
             // screen finishes, then the process exits with code 1.
-            if (dispositivoControlandoAvisoResult != AvisosDispositivoControlando.Sucesso)
+            if (avisoAlterado != AvisosDispositivoControlando.Sucesso)
             {
-                await messageDialog.ShowAsync(dispositivoControlandoAvisoResult.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao",
+                await messageDialog.ShowAsync(avisoAlterado.ToString(), "Erro Trocando Deslocamento Fechando Aplicacao",
                     EventLevel.Error).WithSync();
                 
                 await Finish(Void.Value).WithSync();

@@ -156,37 +156,37 @@ public class ModeloApresentacaoConfiguracaoForwarder : PresentationModelBase<Voi
             ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Controlador is not null)
         {
             // The device identity is passed as both of the first two arguments; the controller
-            // type is converted through int into the harvesting enum, so both enums must keep
+            // type's number is converted into the harvesting enum, so both must keep
             // matching numeric values.
-            var controladorEditavel = await RepositorioDispositivoControlandoColheitaFlorestal
+            var resultado = await RepositorioDispositivoControlandoColheitaFlorestal
                 .Obter(
                     bus,
                     ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Identidade.IdentidadeDispositivo,
                     ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Identidade.IdentidadeDispositivo,
-                    (IdentidadeTipoControladorColheitaFlorestal)(int)ModeloAplicacaoControladorColheitaFlorestalForwarderManual.IdentidadeTipoControlador.Valor)
+                    (IdentidadeTipoControladorColheitaFlorestal)ModeloAplicacaoControladorColheitaFlorestalForwarderManual.IdentidadeTipoControlador.Valor)
                 .NoSync();
 
             // When reading fails, nothing is saved and the warnings are shown.
-            if (controladorEditavel.TryGetValue(out var controladorColhedoraEditavel, out var avisos))
+            if (resultado.TryGetValue(out var dispositivoControlando, out var avisos))
             {
                 // Only the four PWM values are copied; every other parameter keeps what the
                 // repository returned.
-                controladorColhedoraEditavel.Parametros.ValorPwmDireita = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmDireita;
-                controladorColhedoraEditavel.Parametros.ValorPwmEsquerda = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmEsquerda;
-                controladorColhedoraEditavel.Parametros.ValorPwmCima = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmCima;
-                controladorColhedoraEditavel.Parametros.ValorPwmBaixo = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmBaixo;
+                dispositivoControlando.Parametros.ValorPwmDireita = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmDireita;
+                dispositivoControlando.Parametros.ValorPwmEsquerda = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmEsquerda;
+                dispositivoControlando.Parametros.ValorPwmCima = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmCima;
+                dispositivoControlando.Parametros.ValorPwmBaixo = ModeloAplicacaoControladorColheitaFlorestalForwarderManual.ParametrosEditavel.ValorPwmBaixo;
 
-                var alterarDispositivo =
+                var avisoAlterado =
                     await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(
                         bus,
                         ModeloAplicacaoControladorColheitaFlorestalForwarderManual.Identidade.IdentidadeDispositivo,
-                        controladorColhedoraEditavel).NoSync();
+                        dispositivoControlando).NoSync();
 
                 // Any result other than "changed" counts as failure, and the program ends after
                 // the operator dismisses the message.
-                if (alterarDispositivo is not AvisosDispositivoControlando.DispositivoControladorAlterado)
+                if (avisoAlterado is not AvisosDispositivoControlando.DispositivoControladorAlterado)
                 {
-                    await messageDialog.ShowAsync(alterarDispositivo.ToString(),
+                    await messageDialog.ShowAsync(avisoAlterado.ToString(),
                         "Erro Trocando Deslocamento Fechando Aplicacao", EventLevel.Error).WithSync();
                     // Finish runs before Environment.Exit so the screen's closing logic is awaited
                     // first; the process then exits with code 1.

@@ -146,17 +146,17 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
             {
                 // The record is loaded fresh before editing so only the four power values change
                 // and other stored parameters are kept as loaded.
-                var tipoAplicacao = await RepositorioDispositivoControlandoColheitaFlorestal.Obter(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorColheitaFlorestal)ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.IdentidadeTipoControlador.Valor).NoSync();
+                var resultado = await RepositorioDispositivoControlandoColheitaFlorestal.Obter(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, (IdentidadeTipoControladorColheitaFlorestal)ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.IdentidadeTipoControlador.Valor).NoSync();
 
                 // When the record is not found the save is skipped and the error is shown.
-                if(tipoAplicacao.TryGetValue(out var tipoAplicacaoEncontrado, out var erroTipoAplicacao))
+                if(resultado.TryGetValue(out var dispositivoControlando, out var avisos))
                 {
-                    tipoAplicacaoEncontrado.Parametros.ValorPwmDireita = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmDireita;
-                    tipoAplicacaoEncontrado.Parametros.ValorPwmEsquerda = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmEsquerda;
-                    tipoAplicacaoEncontrado.Parametros.ValorPwmCima = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmCima;
-                    tipoAplicacaoEncontrado.Parametros.ValorPwmBaixo = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmBaixo;
+                    dispositivoControlando.Parametros.ValorPwmDireita = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmDireita;
+                    dispositivoControlando.Parametros.ValorPwmEsquerda = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmEsquerda;
+                    dispositivoControlando.Parametros.ValorPwmCima = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmCima;
+                    dispositivoControlando.Parametros.ValorPwmBaixo = ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.ParametrosEditavel.ValorPwmBaixo;
 
-                    var avisoAlterado = await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, tipoAplicacaoEncontrado).NoSync();
+                    var avisoAlterado = await RepositorioDispositivoControlandoColheitaFlorestal.Alterar(bus, ModeloAplicacaoControladorColheitaFlorestalHarvesterManual.Identidade.IdentidadeDispositivo, dispositivoControlando).NoSync();
 
                     // Any warning other than Nenhum is treated as fatal: the operator sees it, the
                     // screen finishes, and the process exits with code 1.
@@ -170,7 +170,7 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
                     }
                 }
                 else
-                    await messageDialog.ShowAsync(erroTipoAplicacao.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
+                    await messageDialog.ShowAsync(avisos.ToString(), "Erro Lendo Controlador", EventLevel.Error).WithSync();
             }
             
             #endregion
