@@ -30,7 +30,7 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// Both fields start as freshly constructed identities, so the handlers never compare against
     /// null before OnRunStarting replaces them.
     /// </summary>
-    private IdentidadeTipoControlador identidadesTipoControlador;
+    private IdentidadeTipoControlador identidadeTipoControlador;
     private IdentidadeTrabalho identidadeTrabalho;
 
     public ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal(NavigationController navigationController,
@@ -47,7 +47,7 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
         this.fabricaApresentacaoRelatorioHarvester = fabricaApresentacaoRelatorioHarvester;
         this.fabricaApresentacaoRelatorio = fabricaApresentacaoRelatorio;
 
-        identidadesTipoControlador = new IdentidadeTipoControlador();
+        identidadeTipoControlador = new IdentidadeTipoControlador();
         identidadeTrabalho = new IdentidadeTrabalho();
 
         // Each command is created once. The property setters raise PropertyChanged only when a
@@ -70,7 +70,7 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// builds the tuple. A null tuple throws here.
     /// </summary>
     protected override Task OnRunStarting(Tuple<IdentidadeTipoControlador, IdentidadeTrabalho> input) {
-        identidadesTipoControlador = input.Item1;
+        identidadeTipoControlador = input.Item1;
         identidadeTrabalho = input.Item2;
         return Task.CompletedTask;
     }
@@ -93,13 +93,13 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// </summary>
     private async void FuncaoBtnAlarmes() {
 
-        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
             await navigationController.PushAsync(fabricaApresentacaoAlarmes.Create()).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
             await navigationController.PushAsync(fabricaApresentacaoAlarmes.Create()).WithSync();
         }
     }
@@ -110,26 +110,26 @@ public class ModeloApresentacaoTelaSelecaoDadosTrabalhoColheitaFlorestal : Prese
     /// </summary>
     private async void FuncaoBtnMapas() {
 
-        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
             await navigationController.PushAsync(fabricaApresentacaoMapaHarvester.Create()).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
             await navigationController.PushAsync(fabricaApresentacaoMapaSkidder.Create()).WithSync();
         }
     }
 
     private async void FuncaoBtnIndicadores() {
 
-        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
             await navigationController.PushAsync(fabricaApresentacaoRelatorioHarvester.Create(), identidadeTrabalho).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             return;
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
             await navigationController.PushAsync(fabricaApresentacaoRelatorio.Create(), identidadeTrabalho).WithSync();
         }
     }

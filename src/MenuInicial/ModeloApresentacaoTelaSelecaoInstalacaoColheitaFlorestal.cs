@@ -35,7 +35,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal : Presenta
 
     private readonly Factory <PresenterBase<ModeloApresentacaoGerenciamentoTrabalho, IdentidadeTrabalho, IdentidadeTrabalho>> fabricaApresentacaoGerenciamentoTrabalho;
 
-    private IdentidadeTipoControlador identidadesTipoControlador;
+    private IdentidadeTipoControlador identidadeTipoControlador;
     private IdentidadeTrabalho identidadeTrabalho;
 
     public ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal(
@@ -51,7 +51,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal : Presenta
 
         // identidadeTrabalho is left null here, so the first push of the job management screen
         // receives null as its input.
-        identidadesTipoControlador = new IdentidadeTipoControlador();
+        identidadeTipoControlador = new IdentidadeTipoControlador();
 
         ComandoVoltar = new SynchronizedCommand(Voltar);BtnConfiguracao = new SynchronizedCommand(FuncaoBtnConfiguracao);BtnDadosTrabalho = new SynchronizedCommand(FuncaoBtnDadosTrabalho);
 
@@ -74,7 +74,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal : Presenta
     public ICommand BtnDadosTrabalho { get => field; set { if(Equals(field, value)) return ; field = value ; OnPropertyChanged(nameof(BtnDadosTrabalho));  } }
 
     protected override Task OnRunStarting(IdentidadeTipoControlador input) {
-        identidadesTipoControlador = input;
+        identidadeTipoControlador = input;
         return Task.CompletedTask;
     }
 
@@ -92,13 +92,13 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal : Presenta
     /// </summary>
     private async void FuncaoBtnConfiguracao() {
 
-        if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
+        if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 1)) {
             await navigationController.PushAsync(apresentacaoConfiguracaoHarvester).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 2)) {
             await navigationController.PushAsync(apresentacaoConfiguracaoForwarder).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 3)) {
             await navigationController.PushAsync(apresentacaoConfiguracaoFeller).WithSync();
-        } else if (identidadesTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
+        } else if (identidadeTipoControlador == new IdentidadeTipoControlador(Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao.FabricaIdentidadeTipoAplicacao.ColheitaFlorestal, 4)) {
             await navigationController.PushAsync(apresentacaoConfiguracaoSkidder).WithSync();
         }
     }
@@ -114,7 +114,7 @@ public class ModeloApresentacaoTelaSelecaoInstalacaoColheitaFlorestal : Presenta
         // The data screen opens only when a job was returned. It receives the controller type
         // together with that job.
         if (identidadeTrabalho != null) {
-            await navigationController.PushAsync(fabricaApresentacaoTelaSelecaoDadosTrabalho.Create(), new Tuple<IdentidadeTipoControlador, IdentidadeTrabalho>(identidadesTipoControlador, identidadeTrabalho)).WithSync();
+            await navigationController.PushAsync(fabricaApresentacaoTelaSelecaoDadosTrabalho.Create(), new Tuple<IdentidadeTipoControlador, IdentidadeTrabalho>(identidadeTipoControlador, identidadeTrabalho)).WithSync();
         }
     }
 }

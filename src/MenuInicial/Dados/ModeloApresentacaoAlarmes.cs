@@ -212,7 +212,7 @@ public class ModeloApresentacaoAlarmes : PresentationModelBase<Void, Void>
                 // Page count is the ceiling of count over page size. For example, 12 alarms give
                 // 12 / 5 = 2.4, which rounds up to 3 pages. An empty list still reports 1 page, so
                 // First and Last never target page 0.
-                TotalPages = Math.Max(1, (int)Math.Ceiling((double)listTodasAlarmes.Count / (double)itemsPerPage));
+                TotalPages = Math.Max(1, (int)Math.Ceiling((double)listTodasAlarmes.Count / itemsPerPage));
 
                 // CurrentPage is 1-based. Page 3 skips (3 - 1) * 5 = 10 items and takes the
                 // remaining 2 of 12.
@@ -232,7 +232,7 @@ public class ModeloApresentacaoAlarmes : PresentationModelBase<Void, Void>
                 // applies to this filtered set, not to the full list.
                 AlarmData[] alarmasFiltrados = [.. listTodasAlarmes.Where(x => x.Name == TipoDeAlarmeSelecionado)];
 
-                TotalPages = Math.Max(1, (int)Math.Ceiling((double)alarmasFiltrados.Length / (double)itemsPerPage));
+                TotalPages = Math.Max(1, (int)Math.Ceiling((double)alarmasFiltrados.Length / itemsPerPage));
 
                 IEnumerable<AlarmData> pagedItems = alarmasFiltrados.Skip((CurrentPage - 1) * itemsPerPage)
                                                                     .Take(itemsPerPage);

@@ -87,12 +87,12 @@ namespace Solribex.Maquina.Controladores.ModeloApresentacao.Aplicativos.Colheita
 				return;
 			}
 			int contSessoesTrabalho = sessaoTrabalho.Itens.Length;
-			SessaoDeTrabalho[] sessaoesDeTrabalho = sessaoTrabalho.Itens.ToArray(); 
+			SessaoDeTrabalho[] sessoesDeTrabalho = sessaoTrabalho.Itens.ToArray(); 
 			for (int i = 0; i < contSessoesTrabalho; i++)
 			{
 				// Each session's indicator list is wrapped in its own indicators object, so the
 				// sum can read named fields instead of walking the list.
-				SomaIndicadores(new IndicadoresColheitaFlorestal(sessaoesDeTrabalho[i].ColecaoValorIndicador.ListaIndicadores));
+				SomaIndicadores(new IndicadoresColheitaFlorestal(sessoesDeTrabalho[i].ColecaoValorIndicador.ListaIndicadores));
 			}
 			// Turns the summed per-session rates into a plain mean over sessions, not weighted by
 			// time. For example, sessions at 30 and 50 trees per hour give 80 / 2 = 40, even if
