@@ -195,8 +195,6 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Entradas
         EntradaNaoEncontrada
     }
 
-    public sealed record ObterTodasEntradasAnalogica(IdentidadeDispositivo IdentidadeDispositivo) : Mensagem<Result<EntradaAnalogica[], AvisosEntradaAnalogica>>;
-
     public sealed record ObterEntradaAnalogica(IdentidadeDispositivo IdentidadeDispositivo, IdentidadeComponente IdentidadeComponente) : Mensagem<Result<EntradaAnalogica, AvisosEntradaAnalogica>>;
 
     public sealed record ConfigurarEntradaAnalogica(IdentidadeDispositivo IdentidadeDispositivo, IdentidadeComponente? IdentidadeComponente, ConfiguracaoEntradaAnalogica Configuracao) : Mensagem<AvisosEntradaAnalogica>;

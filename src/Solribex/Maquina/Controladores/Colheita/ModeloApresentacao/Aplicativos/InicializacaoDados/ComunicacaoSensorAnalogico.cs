@@ -26,7 +26,7 @@ public class ComunicacaoSensorAnalogico : IDisposable
     private readonly MessageDialog messageDialog;
     private readonly SerialPortFactory serialPortFactory;
     private DisposableContainer disposableContainer;
-    bool boolFuncionado = false;
+    bool inicializado = false;
 
     public ComunicacaoSensorAnalogico(Bus bus, MessageDialog messageDialog, SerialPortFactory serialPortFactory)
     {
@@ -84,11 +84,10 @@ public class ComunicacaoSensorAnalogico : IDisposable
     }
     public async Task BuscarAnalogicas()
     {
-        ObterTodasEntradasAnalogica aaa = new(IdentidadeDispositivo);
-        ObterTodosComponentesConectados cst = new(IdentidadeDispositivo,
+        ObterTodosComponentesConectados obter = new(IdentidadeDispositivo,
                                                         FabricaIdentidadeTipoComponente.EntradaAnalogica);
-        var ret = await Bus.Send(cst).WithSync();
-        if (!ret.TryGetValue(out Componente[] componentes, out var aviso))
+        var consulta = await Bus.Send(obter).WithSync();
+        if (!consulta.TryGetValue(out Componente[] componentes, out var aviso))
             await messageDialog.ShowAsync(aviso.ToString(), "Erro ao Buscar Entradas Analogicas", EventLevel.Error).WithSync();
         else
         {
@@ -215,7 +214,6 @@ public class ComunicacaoSensorAnalogico : IDisposable
                     EntradaAnalogicaEixoY = componente;
                     await ValidarConfigEntradaAnalogica(EntradaAnalogicaEixoY).WithSync();
                 }
-                componente = null;
             }
         }
     }
@@ -225,9 +223,9 @@ public class ComunicacaoSensorAnalogico : IDisposable
         // position-sensor setup once; only later notifications update axis status. The flag is set
         // before the awaits, so notifications arriving meanwhile fall through to the status
         // updates.
-        if (!boolFuncionado)
+        if (!inicializado)
         {
-            boolFuncionado = true;
+            inicializado = true;
             await BuscarAnalogicas().WithSync();
             await ConectarSensorPosicaoAnalogico().WithSync();
             return;

@@ -257,7 +257,7 @@ public class SelecaoTipoSensorPosicao
         await comunicacaoPortaSerial.LigarPortaSerialPorCompleto(dispositivoAplicativo.Identidade.IdentidadeDispositivo).WithSync();
     }
 
-    #region Tipo de Sesnor Precesso Por Porta Serial
+    #region Tipo de Sensor Preciso Por Porta Serial
 
     private async Task InicializarSetupPortaSerialColheita(IdentidadeDispositivo identidadeDispositivo)
     {
@@ -439,8 +439,7 @@ public class SelecaoTipoSensorPosicao
     {
         // Like the identity-based overload, a missing Baudrate or TipoAntena takes the same
         // default as at the start.
-        AvisosComponenteSimulado aviso =
-                    await bus.Send(new AlterarSensorPosicaoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true,
+        await bus.Send(new AlterarSensorPosicaoSerial(dispositivoAplicativo.Identidade.IdentidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true,
                                                                   dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
     }
 
@@ -454,7 +453,6 @@ public class SelecaoTipoSensorPosicao
         {
             // The switch-off command reuses the stored port, baud rate and antenna type, each
             // with the same default as at the start.
-            AvisosComponenteSimulado aviso =
             await bus.Send(new AlterarSensorPosicaoSerial(identidadeDispositivo, false, dispositivoAplicativo.Parametros.Porta ?? "dev/ttyHSL1", dispositivoAplicativo.Parametros.Baudrate ?? 115200, true,
                                                                   dispositivoAplicativo.Parametros.TipoAntena ?? TipoSensorPosicao.SensorPosicaoPrecisoSerialWHEREFORMINC211LEICA)).WithSync();
         }
@@ -463,8 +461,7 @@ public class SelecaoTipoSensorPosicao
             // Without a stored device, the switch-off command uses port "dev/ttyHSL1", baud 0, the
             // fourth flag false and an unknown sensor type. The first false is what turns the
             // sensor off.
-            AvisosComponenteSimulado aviso =
-                        await bus.Send(new AlterarSensorPosicaoSerial(identidadeDispositivo, false, "dev/ttyHSL1", 0, false, TipoSensorPosicao.SensorPosicaoDesconhecido)).WithSync();
+            await bus.Send(new AlterarSensorPosicaoSerial(identidadeDispositivo, false, "dev/ttyHSL1", 0, false, TipoSensorPosicao.SensorPosicaoDesconhecido)).WithSync();
         }
     }
 
@@ -480,12 +477,12 @@ public class SelecaoTipoSensorPosicao
     {
         // File and analog switch-off send a single command and discard its result, so no failure
         // reaches the operator.
-        AvisosComponenteSimulado aviso = await bus.Send(new AlterarSensorPosicaoArquivo(identidadeDispositivo, false, string.Empty)).WithSync();
+        await bus.Send(new AlterarSensorPosicaoArquivo(identidadeDispositivo, false, string.Empty)).WithSync();
     }
 
     private async Task FinalizarSensorAnalogico(IdentidadeDispositivo identidadeDispositivo)
     {
-        AvisosComponenteSimulado aviso = await bus.Send(new AlterarSensorPosicaoAnalogico(identidadeDispositivo)).WithSync();
+        await bus.Send(new AlterarSensorPosicaoAnalogico(identidadeDispositivo)).WithSync();
     }
 
     private async Task<DispositivoAplicativo<ParametrosAplicativoColheitaFlorestal>?> TaskObterDispositivoAplicativo(IdentidadeDispositivo identidadeDispositivo)

@@ -26,7 +26,7 @@ public class ComunicacaoPortaSerial : IDisposable
     private readonly MessageDialog messageDialog;
     private readonly SerialPortFactory serialPortFactory;
     private DisposableContainer disposableContainer;
-    private bool boolFuncionado;
+    private bool inicializado;
 
     public ComunicacaoPortaSerial(
         Bus bus,
@@ -103,7 +103,7 @@ public class ComunicacaoPortaSerial : IDisposable
 
                 // Setting the flag here means a position event arriving later cannot raise
                 // PortaSerialInitialized a second time.
-                this.boolFuncionado = true;
+                this.inicializado = true;
                 TRCConecta = true;
                 PortaSerialInitialized?.Invoke(this, EventArgs.Empty);
             }
@@ -116,7 +116,7 @@ public class ComunicacaoPortaSerial : IDisposable
                 (
                     this.Bus.RegisterEventHandler<StatusSensorDigitalDePosicaoAlterado>
                     (
-                        onNotification: TaskStatusMotorEletricoAlterado
+                        onNotification: TaskStatusSensorDigitalDePosicaoAlterado
                     )
                 );
 
@@ -138,7 +138,7 @@ public class ComunicacaoPortaSerial : IDisposable
                 level: EventLevel.Warning,
                 buttons: MessageDialogResult.Ok
             ).WithSync();
-            this.boolFuncionado = true;
+            this.inicializado = true;
             TRCConecta = true;
             PortaSerialInitialized?.Invoke(this, EventArgs.Empty);
         }
@@ -180,13 +180,13 @@ public class ComunicacaoPortaSerial : IDisposable
 
     private async System.Threading.Tasks.Task TaskObterContinuo()
     {
-        bool testeaaa = true;
+        bool buscando = true;
         ObterTodasTrcControle obter = new(this.IdentidadeDispositivo);
         int time = DateTime.Now.Second;
         int timeInic = DateTime.Now.Second;
         // Polls without any delay between checks, sending a query only when more than five seconds
         // have passed, and keeps looping until a query returns at least one controller.
-        while (testeaaa)
+        while (buscando)
         {
             timeInic = DateTime.Now.Second;
             // Seconds-of-minute arithmetic: adding 60 before the modulo keeps the difference
@@ -195,15 +195,15 @@ public class ComunicacaoPortaSerial : IDisposable
             if ((timeInic - time + 60) % 60 > 5)
             {
                 time = timeInic;
-                Result<TrcControle[], AvisosTrcControle> aaa = await this.Bus.Send(obter).WithSync();
-                if (aaa.TryGetValue(out TrcControle[]? trcControles, out _))
+                Result<TrcControle[], AvisosTrcControle> resultado = await this.Bus.Send(obter).WithSync();
+                if (resultado.TryGetValue(out TrcControle[]? trcControles, out _))
                 {
                     if (trcControles.Length > 0)
                     {
                         // Only the first controller returned is kept; any others in the array are
                         // ignored.
                         TrcControle = trcControles.FirstOrDefault();
-                        testeaaa = false;
+                        buscando = false;
                     }
                 }
             }
@@ -211,7 +211,7 @@ public class ComunicacaoPortaSerial : IDisposable
 
     }
 
-    private System.Threading.Tasks.Task TaskStatusMotorEletricoAlterado(
+    private System.Threading.Tasks.Task TaskStatusSensorDigitalDePosicaoAlterado(
         StatusSensorDigitalDePosicaoAlterado notification,
         CancellationToken cancellationToken) => this.PortaSerialInitializedInvoke();
 
@@ -223,9 +223,9 @@ public class ComunicacaoPortaSerial : IDisposable
     {
         // Both position events call this, and either may fire more than once, so the flag lets
         // only the first signal raise PortaSerialInitialized.
-        if (this.boolFuncionado is false)
+        if (this.inicializado is false)
         {
-            this.boolFuncionado = true;
+            this.inicializado = true;
             TRCConecta = true;
             PortaSerialInitialized?.Invoke(this, EventArgs.Empty);
             // Disposing the container unregisters both event handlers after the first signal, so
