@@ -25,7 +25,6 @@ public class SensoresTests
     private static readonly IdentidadeDispositivo Dispositivo = new("CF-001");
     private static readonly IdentidadeComponente SensorAnalogico = new(FabricaIdentidadeTipoComponente.SensorPosicaoPreciso, 1);
 
-    // J17
     [Fact]
     public Task Selecao_por_identidade_liga_cada_familia_com_o_comando_preciso() => Rodar(["dev/ttyHSL1"], async cenario =>
     {
@@ -116,7 +115,6 @@ public class SensoresTests
         Assert.DoesNotContain(SensorAnalogico, cenario.Retaguarda.EletronicaDe(Dispositivo).Componentes);
     });
 
-    // J18
     [Fact]
     public Task Selecao_por_registro_liga_o_serial_do_registro_e_abre_a_porta_do_registro() => Rodar(["dev/ttyHSL1"], async cenario =>
     {
@@ -161,7 +159,6 @@ public class SensoresTests
         Assert.Empty(Ligados(cenario));
     });
 
-    // J19
     [Fact]
     public Task Porta_serial_conectada_inicia_uma_vez_no_primeiro_evento_de_posicao() => Rodar(["COM3", "dev/ttyHSL0"], async cenario =>
     {
@@ -220,7 +217,6 @@ public class SensoresTests
         Assert.Equal(["Inicializar Controlador Simulado | PortaFechada"], Assert.Single(avisosAoIniciar));
     });
 
-    // J20
     [Fact]
     public Task Sensor_analogico_descobre_as_entradas_e_conecta_o_ultimo_sensor_de_posicao() => Rodar(["dev/ttyHSL1", "COM3"], async cenario =>
     {

@@ -85,7 +85,7 @@ public class ModeloApresentacaoConfiguracaoOperacaoFeller : PresentationModelBas
     }
 
     /// <summary>
-    /// This awaits the pop, unlike the Feller screen, which starts the pop without awaiting it.
+    /// This awaits the pop, unlike the Feller configuration screen, which starts the pop without awaiting it.
     /// </summary>
     private async void Voltar()
     {
